@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using Spring.Caching;
-using Spring.Util;
 
 using Framework.Proxy.Context;
 

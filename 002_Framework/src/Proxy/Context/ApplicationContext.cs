@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Spring.Context;
 using Spring.Context.Support;
-using Spring.Objects.Factory;
 
 namespace Framework.Proxy.Context
 {
