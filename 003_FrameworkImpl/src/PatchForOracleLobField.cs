@@ -22,7 +22,7 @@ namespace Framework.Impl
         /// <summary>
         /// Writing the value is left to each subclass.
         /// </summary>
-        public abstract void NullSafeSet(IDbCommand cmd, object value, int index);
+        public abstract void NullSafeSet(System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session);
 
         #region IUserType 成员
 
@@ -73,10 +73,10 @@ namespace Framework.Impl
             return DeepCopy(value);
         }
 
-        public object NullSafeGet(IDataReader rs, string[] names, object owner)
+        public object NullSafeGet(System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner)
         {
             // Only the first column name is used.
-            return NHibernate.NHibernateUtil.StringClob.NullSafeGet(rs, names[0]);
+            return NHibernate.NHibernateUtil.StringClob.NullSafeGet(rs, names[0], session);
         }
 
         public object Replace(object original, object target, object owner)

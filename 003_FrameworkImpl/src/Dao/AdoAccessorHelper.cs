@@ -106,11 +106,11 @@ namespace Framework.Impl.Dao
             int pageSize = info.PageSize;
 
             // A start past the end moves to the last page start, e.g. 25 rows, page size 10, start
-            // 30 gives 20; 20 rows gives 20, which is an empty page.
+            // 30 gives 20; 20 rows gives 10.
             if (recordCount <= startRecord)
             {
                 // PageSize of zero throws DivideByZeroException here.
-                startRecord = recordCount / pageSize;
+                startRecord = Math.Max(recordCount - 1, 0) / pageSize;
                 startRecord = startRecord * pageSize;
                 info.StartRecord = startRecord;
             }

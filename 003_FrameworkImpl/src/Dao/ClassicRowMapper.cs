@@ -1,9 +1,6 @@
 using System;
 using System.Data;
-using Spring.Util;
 using Spring.Data;
-using Framework.Data;
-using Spring.Reflection.Dynamic;
 using NHibernate.Proxy;
 
 namespace Framework.Impl.Dao

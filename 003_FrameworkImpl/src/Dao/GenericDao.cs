@@ -102,7 +102,7 @@ namespace Framework.Impl.Dao
 						session.EnableFilter(fl.Value).
 							SetParameter(fl.Key, info.Parameters[fl.Key]);
 
-                    query = session.CreateQuery(info.QueryObject);
+                    query = session.CreateQuery(info.QueryObject + info.ToOrderBy());
 				}
 				else
 					query = session.GetNamedQuery(info.NamedQuery);

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 
-using Framework.Service;
 
 using NHibernate;
 

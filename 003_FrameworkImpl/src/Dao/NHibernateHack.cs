@@ -83,7 +83,7 @@ namespace Framework.Impl.Dao
         {
             // Stores an empty object array typed as UInt16 under key. Adding a key that is already
             // present makes IDictionary.Add throw.
-            NHibernate.Engine.TypedValue tv = new NHibernate.Engine.TypedValue(NHibernateUtil.UInt16, new object[0], NHibernate.EntityMode.Poco);
+            NHibernate.Engine.TypedValue tv = new NHibernate.Engine.TypedValue(NHibernateUtil.UInt16, new object[0]);
             di.Add(key, tv);
 
         }

@@ -178,8 +178,8 @@ namespace Framework.Impl.Service
 
                     trigger.Name = sch.JobName;
                     trigger.Group = sch.JobGroup;
-                    ((SimpleTriggerObject)trigger).RepeatInterval = sch.RepeatInterval;
-                    ((SimpleTriggerObject)trigger).RepeatCount = sch.RepeatCount;
+                    ((WorkHourTrigger)trigger).RepeatInterval = sch.RepeatInterval;
+                    ((WorkHourTrigger)trigger).RepeatCount = sch.RepeatCount;
                     ((WorkHourTrigger)trigger).RepeatIntervalDayExp = sch.RepeatIntervalDayExp;
                 }
                 else

@@ -345,7 +345,7 @@ namespace Framework.Integration.SMIAS
                     }
                     catch (Exception ex)
                     {
-                        logger.Error(String.Format("Send Error: DEST={1} CONTENT={2} ID={0}. Message re-add to Sending Queue.", msId, msg[1], msg[2]), ex);
+                        logger.Error(String.Format("Send Error: DEST={1} CONTENT={2} ID={0}. Message re-add to Sending Queue.", msId, msg[2], msg[3]), ex);
                         // msg[0] is the retry count; a message is queued again at most three times
                         // and then dropped silently.
                         Int32 i = Int32.Parse(msg[0]);
@@ -501,9 +501,8 @@ namespace Framework.Integration.SMIAS
             List<string> removeList = new List<string>();
             foreach (var glide in GlideWindow.Values)
             {
-                // Minutes is the minutes part of the TimeSpan, not the total: 61 minutes gives 1,
-                // so an entry 61 minutes old is not removed when GlideTimeout is 1.
-                if (now.Subtract(glide.SentOn).Minutes > GlideTimeout)
+                // An entry older than GlideTimeout minutes in total is reported as timed out.
+                if (now.Subtract(glide.SentOn).TotalMinutes > GlideTimeout)
                 {
                     if (this.OnMessageReceived != null) OnMessageReceived("SUBMIT", "0", glide.MessageId);
                     removeList.Add(glide.SequenceId);
