@@ -49,7 +49,7 @@ namespace Utility
         static ILog logger
         {
             get {
-                Type t = CurrentPage==null ? typeof(JSUtil) : CurrentPage.GetType().BaseType;
+                Type t = CurrentPage==null || CurrentPage.Handler==null ? typeof(JSUtil) : CurrentPage.Handler.GetType().BaseType;
                 return LogManager.GetLogger(t); 
             }
         }
@@ -138,7 +138,7 @@ namespace Utility
                 if (userScript != null && script.IndexOf("$(document)") > -1)
                 {
                     if (userScript.IndexOf("$(document)") >= 0)
-                        CurrentPage.Session.Remove(USER_SCRIPT);
+                        userScript = null;
                     else
                         return;
                 }

@@ -325,7 +325,7 @@ namespace WebHelper.Web.UI
                         // its control is disabled, and otherwise writes it even when it is null or
                         // empty.
                         if ((dataTag > 0 && (cvo.DataTag & dataTag) < 1) || (cvo.ExtenTag & 4) > 0) continue;
-                        if ((cvo.ExtenTag & 8) > 0 && !cvo.UIControl.Enabled) continue;
+                        if ((cvo.ExtenTag & 8) > 0 && cvo.UIControl != null && !cvo.UIControl.Enabled) continue;
                         object obj = cvo.Value;
                         // Without bit 8, null or empty posted values never overwrite an existing
                         // dictionary entry.
@@ -460,7 +460,7 @@ namespace WebHelper.Web.UI
                 foreach (PropertyDescriptor pd in pdc)
                 {
                     object obj = oldValues[pd.Name];
-                    if (obj != null && !obj.GetType().Equals(pd.PropertyType))
+                    if (obj != null && obj != DBNull.Value && !obj.GetType().Equals(pd.PropertyType))
                         obj = BindUtil.ChangeType(obj, pd.PropertyType);
                     if (obj != null && obj != DBNull.Value)
                         pd.SetValue(New, obj);
