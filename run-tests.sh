@@ -14,6 +14,9 @@ as_postgres "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='backend'\"" | gre
 as_postgres "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='backend_test'\"" | grep -q 1 \
   || as_postgres "createdb -O backend backend_test"
 
+# psqlODBC's driver for the '?' parameter prefix (the package normally registers it).
+odbcinst -q -d -n "PostgreSQL Unicode" >/dev/null 2>&1 || root odbcinst -i -d -f /usr/share/psqlodbc/odbcinst.ini.template
+
 # RabbitMQ behind Mono's System.Messaging.
 root service rabbitmq-server start >/dev/null
 rabbitmqctl -q await_startup

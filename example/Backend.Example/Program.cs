@@ -19,7 +19,8 @@ namespace Backend.Example
 {
     /// <summary>
     /// Starts the back end on PostgreSQL (BACKEND_PG): registers the context, builds the session
-    /// factory from Product.hbm.xml, wires the DAOs into the services, then saves and queries.
+    /// factory from Product.hbm.xml, wires the DAOs into the services, then saves and queries;
+    /// then schedules a job, sends through each messaging producer and sends an SMS.
     /// </summary>
     public static class Program
     {
@@ -52,7 +53,8 @@ namespace Backend.Example
                     HibernateTemplate = new Spring.Data.NHibernate.HibernateTemplate(sessionFactory),
                     AdoTemplate = new Spring.Data.Core.AdoTemplate(provider)
                 },
-                Cache = new InMemoryCache()
+                Cache = new InMemoryCache(),
+                Scheduler = new Quartz.Impl.InMemoryScheduler()
             });
             context.RegisterObject("genericService", new GenericService
             {
@@ -92,6 +94,12 @@ namespace Backend.Example
             {
                 scope.Close();
             }
+
+            Scheduling.Run(context, (CommonService)common);
+            Messaging.Run(context);
+            Sms.Run(context, sessionFactory);
+            // Mono's RabbitMQ provider keeps the process alive.
+            System.Environment.Exit(0);
         }
     }
 }

@@ -62,9 +62,9 @@ namespace Aspect.Client
                 }
 
                 // Headers must be added before Proceed so they go out with this request.
-                message.Headers.Add(MessageHeader.CreateHeader("SessionId", "Aspect", null, false, userSessionId));
+                message.Headers.Add(MessageHeader.CreateHeader("SessionId", "Aspect", userSessionId, false, null));
                 if (ip != null)
-                    message.Headers.Add(MessageHeader.CreateHeader("IPAddress", "Aspect", null, false, ip));
+                    message.Headers.Add(MessageHeader.CreateHeader("IPAddress", "Aspect", ip, false, null));
             }
             else
             {

@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Web;
+using System.Web.Hosting;
+using AopAlliance.Intercept;
+using Framework.Impl.Dao;
+using Framework.Integration.SMIAS;
+using Framework.Integration.WCF;
+using Spring.Aop.Framework;
+using Spring.Data.NHibernate.Support;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The SMS worker hosted over WCF with the interception behavior. ICommonService can't be hosted on
+    /// Mono (its ServiceKnownType provider is called with null), so IWorker carries the calls.
+    /// </summary>
+    public class WcfTests
+    {
+        /// <summary>Records, behind the framework's inspector, what the service side sees of each call.</summary>
+        private class Probe : IDispatchMessageInspector
+        {
+            public readonly SessionScope Scope = new SessionScope(DataSetup.SessionFactory);
+            public bool ScopeOpenInCall, ScopeOpenAfterCall;
+            public string SessionId;
+
+            public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+            {
+                ScopeOpenInCall = Scope.IsOpen;
+                int i = request.Headers.FindHeader("SessionId", "Aspect");
+                SessionId = i < 0 ? null : request.Headers.GetHeader<string>(i);
+                return null;
+            }
+
+            public void BeforeSendReply(ref Message reply, object correlationState)
+            {
+                ScopeOpenAfterCall = Scope.IsOpen;
+            }
+        }
+
+        /// <summary>Puts the credential interceptor, through the proxy factory, around a client inspector.</summary>
+        private class CredentialBehavior : IEndpointBehavior
+        {
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+            {
+                clientRuntime.MessageInspectors.Add(Intercepted(typeof(InterceptBehavior)));
+            }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+        }
+
+        /// <summary>A ClientMessageInspector proxied with the WcfCredential of the assembly holding the type.</summary>
+        private static IClientMessageInspector Intercepted(Type inAssembly)
+        {
+            ProxyFactory factory = new ProxyFactory(new ClientMessageInspector(true));
+            factory.AddAdvice((IMethodInterceptor)Activator.CreateInstance(inAssembly.Assembly.GetType("Aspect.Client.WcfCredential")));
+            return (IClientMessageInspector)factory.GetProxy();
+        }
+
+        private static ServiceHost Host(Worker worker, bool includeExceptionDetail, out string address)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/Worker";
+            free.Stop();
+            ServiceHost host = new ServiceHost(worker, new Uri(address));
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = includeExceptionDetail;
+            host.AddServiceEndpoint(typeof(IWorker), new BasicHttpBinding(), "").Behaviors.Add(new InterceptBehavior());
+            host.Open();
+            return host;
+        }
+
+        [Fact]
+        public void InterceptedCallsReachTheHostedWorker()
+        {
+            Probe probe = new Probe();
+            TestSupport.Context.RegisterObject("WcfInterceptor", new ArrayList { new DispatchMessageInspector(true, probe.Scope), new FaultErrorHandler(), probe });
+            using (Ismg.Gateway gateway = new Ismg.Gateway("901234", "secret", 0))
+            using (Worker worker = new Worker("127.0.0.1", gateway.Port, "901234", "secret", "10658888", 2) { SendInterval = 0.05 })
+            {
+                string address;
+                ServiceHost host = Host(worker, true, out address);
+                ServiceHost plain = Host(worker, false, out address);
+                try
+                {
+                    ChannelDispatcher dispatcher = (ChannelDispatcher)host.ChannelDispatchers[0];
+                    Assert.Contains(dispatcher.ErrorHandlers, h => h is FaultErrorHandler);
+                    Assert.Contains(dispatcher.Endpoints[0].DispatchRuntime.MessageInspectors, i => i is DispatchMessageInspector);
+                    Assert.DoesNotContain(((ChannelDispatcher)plain.ChannelDispatchers[0]).ErrorHandlers, h => h is FaultErrorHandler);
+
+                    // Client configuration is read in a fresh domain: once System.Web has run, Mono reads no config.
+                    AppDomain domain = AppDomain.CreateDomain("wcf", null, AppDomain.CurrentDomain.SetupInformation);
+                    try
+                    {
+                        domain.SetData("address", address);
+                        domain.DoCallBack(CallThroughClientBase);
+                        Assert.Equal("True|Closed", domain.GetData("client"));
+                    }
+                    finally
+                    {
+                        AppDomain.Unload(domain);
+                    }
+                    Assert.True(probe.ScopeOpenInCall);
+                    Assert.False(probe.ScopeOpenAfterCall);
+                    Assert.Equal("session", probe.SessionId);
+                    Assert.Equal("13800000001", gateway.Submissions.Single().Destinations[0]);
+                }
+                finally
+                {
+                    plain.Close();
+                    host.Close();
+                }
+            }
+        }
+
+        private static void CallThroughClientBase()
+        {
+            Framework.ServiceModel.ClientBase<IWorker> client = new Framework.ServiceModel.ClientBase<IWorker>("Worker", (string)AppDomain.CurrentDomain.GetData("address"));
+            bool intercepted = client.Endpoint.Behaviors.Find<InterceptBehavior>() != null;
+            client.Endpoint.Behaviors.Add(new CredentialBehavior());
+            using (client)
+            {
+                client.Channel.SendMessage("13800000001", "hello", "1");
+                System.Threading.Thread.Sleep(500);
+            }
+            AppDomain.CurrentDomain.SetData("client", intercepted + "|" + client.State);
+        }
+
+        [Fact]
+        public void CredentialsAddTheAddressOnlyForUserSessionsInARequest()
+        {
+            IClientMessageInspector credential = Intercepted(typeof(InterceptBehavior)), passThrough = Intercepted(typeof(ClassicDao));
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "page.aspx", "", TextWriter.Null));
+            try
+            {
+                foreach (string action in new[] { "urn:IUser/GetUserSession", "GetUserSession" })
+                {
+                    Message message = Message.CreateMessage(MessageVersion.Soap11, action);
+                    credential.BeforeSendRequest(ref message, null);
+                    Assert.Equal(action.Length > 14 ? "127.0.0.1" : null, message.Headers.FindHeader("IPAddress", "Aspect") < 0 ? null : message.Headers.GetHeader<string>("IPAddress", "Aspect"));
+                    Assert.Equal("session", message.Headers.GetHeader<string>("SessionId", "Aspect"));
+                }
+                Message passed = Message.CreateMessage(MessageVersion.Soap11, "urn:IUser/GetUserSession");
+                passThrough.BeforeSendRequest(ref passed, null);
+                Assert.Equal(1, passed.Headers.Count);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+    }
+}
