@@ -427,6 +427,7 @@ namespace Tests
             Assert.Null(typeof(LicenseValidator).Assembly.GetManifestResourceStream("Framework.Impl.public.key"));
             Assert.False(LicenseValidator.MatchPublicKey("any key"));
             Assert.False(LicenseValidator.MatchPublicKey(string.Empty));
+            Assert.False(WebHelper.WebControls.LicenseValidator.MatchPublicKey("any key"));
         }
     }
 }
