@@ -75,7 +75,9 @@ namespace Tests
 
         private static bool WaitFor(Func<bool> condition)
         {
-            return SpinWait.SpinUntil(condition, 3000);
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(50);
+            return condition();
         }
 
         [Fact]

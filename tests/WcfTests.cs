@@ -115,6 +115,8 @@ namespace Tests
                     Assert.True(probe.ScopeOpenInCall);
                     Assert.False(probe.ScopeOpenAfterCall);
                     Assert.Equal("session", probe.SessionId);
+                    for (int i = 0; i < 200 && gateway.Submissions.Length == 0; i++)
+                        System.Threading.Thread.Sleep(50);
                     Assert.Equal("13800000001", gateway.Submissions.Single().Destinations[0]);
                 }
                 finally
@@ -133,7 +135,6 @@ namespace Tests
             using (client)
             {
                 client.Channel.SendMessage("13800000001", "hello", "1");
-                System.Threading.Thread.Sleep(500);
             }
             AppDomain.CurrentDomain.SetData("client", intercepted + "|" + client.State);
         }
