@@ -11,8 +11,6 @@ namespace Quartz
     public class CronTrigger : Trigger
     {
         private Quartz3::Quartz.CronExpression cronExpression;
-        private DateTime? nextFireTimeUtc;
-        private DateTime? previousFireTimeUtc;
 
         /// <summary>A cron expression read in the local time zone; a malformed one throws FormatException.</summary>
         public string CronExpressionString
@@ -28,36 +26,15 @@ namespace Quartz
                 throw new SchedulerException("Trigger's cron expression cannot be null", 100);
         }
 
-        public override void Triggered(ICalendar cal)
-        {
-            previousFireTimeUtc = nextFireTimeUtc;
-            nextFireTimeUtc = IncludedFireTimeAfter(nextFireTimeUtc, cal);
-        }
-
-        public override void UpdateAfterMisfire(ICalendar cal)
-        {
-            nextFireTimeUtc = IncludedFireTimeAfter(DateTime.UtcNow, cal);
-        }
-
         public override void UpdateWithNewCalendar(ICalendar cal, TimeSpan misfireThreshold)
         {
-            nextFireTimeUtc = IncludedFireTimeAfter(previousFireTimeUtc ?? StartTimeUtc.AddTicks(-1), cal);
-        }
-
-        protected override bool ValidateMisfireInstruction(int misfireInstruction)
-        {
-            return misfireInstruction == 0;
-        }
-
-        public override bool GetMayFireAgain()
-        {
-            return nextFireTimeUtc != null;
+            nextFireTime = IncludedFireTimeAfter(previousFireTime ?? StartTimeUtc.AddTicks(-1), cal);
         }
 
         public override DateTime? ComputeFirstFireTimeUtc(ICalendar cal)
         {
-            nextFireTimeUtc = IncludedFireTimeAfter(StartTimeUtc.AddTicks(-1), cal);
-            return nextFireTimeUtc;
+            nextFireTime = IncludedFireTimeAfter(StartTimeUtc.AddTicks(-1), cal);
+            return nextFireTime;
         }
 
         public override DateTime? FinalFireTimeUtc
@@ -70,16 +47,6 @@ namespace Quartz
                         last = time;
                 return last;
             }
-        }
-
-        public override DateTime? GetNextFireTimeUtc()
-        {
-            return nextFireTimeUtc;
-        }
-
-        public override DateTime? GetPreviousFireTimeUtc()
-        {
-            return previousFireTimeUtc;
         }
 
         public override bool HasMillisecondPrecision

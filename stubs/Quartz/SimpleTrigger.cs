@@ -7,8 +7,6 @@ namespace Quartz
     public class SimpleTrigger : Trigger
     {
         public const int RepeatIndefinitely = -1;
-        private DateTime? nextFireTimeUtc;
-        private DateTime? previousFireTimeUtc;
 
         public int RepeatCount { get; set; }
 
@@ -21,41 +19,20 @@ namespace Quartz
                 throw new SchedulerException("Repeat Interval cannot be zero.", 100);
         }
 
-        public override void Triggered(ICalendar cal)
-        {
-            previousFireTimeUtc = nextFireTimeUtc;
-            nextFireTimeUtc = IncludedFireTimeAfter(nextFireTimeUtc, cal);
-        }
-
-        public override void UpdateAfterMisfire(ICalendar cal)
-        {
-            nextFireTimeUtc = IncludedFireTimeAfter(DateTime.UtcNow, cal);
-        }
-
         public override void UpdateWithNewCalendar(ICalendar cal, TimeSpan misfireThreshold)
         {
-            if (previousFireTimeUtc == null)
+            if (previousFireTime == null)
                 ComputeFirstFireTimeUtc(cal);
             else
-                nextFireTimeUtc = IncludedFireTimeAfter(previousFireTimeUtc, cal);
-        }
-
-        protected override bool ValidateMisfireInstruction(int misfireInstruction)
-        {
-            return misfireInstruction == 0;
-        }
-
-        public override bool GetMayFireAgain()
-        {
-            return nextFireTimeUtc != null;
+                nextFireTime = IncludedFireTimeAfter(previousFireTime, cal);
         }
 
         public override DateTime? ComputeFirstFireTimeUtc(ICalendar cal)
         {
-            nextFireTimeUtc = StartTimeUtc;
+            nextFireTime = StartTimeUtc;
             if (cal != null && !cal.IsTimeIncluded(StartTimeUtc))
-                nextFireTimeUtc = IncludedFireTimeAfter(StartTimeUtc, cal);
-            return nextFireTimeUtc;
+                nextFireTime = IncludedFireTimeAfter(StartTimeUtc, cal);
+            return nextFireTime;
         }
 
         public override DateTime? FinalFireTimeUtc
@@ -67,16 +44,6 @@ namespace Quartz
                     last = GetFireTimeAfter(EndTimeUtc.Value.AddTicks(-RepeatInterval.Ticks - 1));
                 return last;
             }
-        }
-
-        public override DateTime? GetNextFireTimeUtc()
-        {
-            return nextFireTimeUtc;
-        }
-
-        public override DateTime? GetPreviousFireTimeUtc()
-        {
-            return previousFireTimeUtc;
         }
 
         public override bool HasMillisecondPrecision

@@ -12,6 +12,9 @@ namespace Quartz
         private DateTime startTimeUtc = DateTime.UtcNow;
         private DateTime? endTimeUtc;
         private int misfireInstruction;
+        /// <summary>Fire times kept by the default members; a trigger that overrides them all keeps its own.</summary>
+        protected DateTime? nextFireTime;
+        protected DateTime? previousFireTime;
 
         protected Trigger()
         {
@@ -73,23 +76,45 @@ namespace Quartz
                 throw new SchedulerException("Trigger's related Job's name cannot be null", 100);
         }
 
-        public abstract void Triggered(ICalendar cal);
+        /// <summary>Steps to the next fire time the calendar includes.</summary>
+        public virtual void Triggered(ICalendar cal)
+        {
+            previousFireTime = nextFireTime;
+            nextFireTime = IncludedFireTimeAfter(nextFireTime, cal);
+        }
 
-        public abstract void UpdateAfterMisfire(ICalendar cal);
+        /// <summary>Skips the missed fire times and goes on from now.</summary>
+        public virtual void UpdateAfterMisfire(ICalendar cal)
+        {
+            nextFireTime = IncludedFireTimeAfter(DateTime.UtcNow, cal);
+        }
 
         public abstract void UpdateWithNewCalendar(ICalendar cal, TimeSpan misfireThreshold);
 
-        protected abstract bool ValidateMisfireInstruction(int misfireInstruction);
+        /// <summary>Only the smart policy, 0.</summary>
+        protected virtual bool ValidateMisfireInstruction(int misfireInstruction)
+        {
+            return misfireInstruction == 0;
+        }
 
-        public abstract bool GetMayFireAgain();
+        public virtual bool GetMayFireAgain()
+        {
+            return nextFireTime != null;
+        }
 
         public abstract DateTime? ComputeFirstFireTimeUtc(ICalendar cal);
 
         public abstract DateTime? FinalFireTimeUtc { get; }
 
-        public abstract DateTime? GetNextFireTimeUtc();
+        public virtual DateTime? GetNextFireTimeUtc()
+        {
+            return nextFireTime;
+        }
 
-        public abstract DateTime? GetPreviousFireTimeUtc();
+        public virtual DateTime? GetPreviousFireTimeUtc()
+        {
+            return previousFireTime;
+        }
 
         public abstract bool HasMillisecondPrecision { get; }
 
