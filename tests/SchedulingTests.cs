@@ -73,13 +73,6 @@ namespace Tests
             return new CommonService { Scheduler = scheduler };
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Thread.Sleep(50);
-            return condition();
-        }
-
         [Fact]
         public void SimpleJobCallsItsServiceMethodWithItsArgumentsThenGoes()
         {
@@ -88,7 +81,7 @@ namespace Tests
             service.AddJobSchedule(new JobSchedule { JobName = "simple", JobGroup = "g", EvalExpression = "schedSimple.Record",
                 Arguments = new Hashtable { { "text", "hi" }, { "count", 2 } }, RepeatInterval = TimeSpan.FromMilliseconds(30), RepeatCount = 1 });
 
-            Assert.True(WaitFor(() => target.Count == 2 && service.GetSchedulingJobs().Count == 0));
+            Assert.True(TestSupport.WaitFor(() => target.Count == 2 && service.GetSchedulingJobs().Count == 0, 10));
             Assert.Equal(new[] { "hi2", "hi2" }, target.Calls);
             service.StopAllSchedule(false);
         }
@@ -105,7 +98,7 @@ namespace Tests
             Assert.Equal("schedCron.Record", listed.ServiceName);
             Assert.Equal("0/1 * * * * ?", listed.CronExpression);
             Assert.Equal(0, listed.EndTime.Value.Millisecond);
-            Assert.True(WaitFor(() => target.Count > 0));
+            Assert.True(TestSupport.WaitFor(() => target.Count > 0, 10));
             Assert.True(service.DeleteJob("cron", "g"));
             Assert.Empty(service.GetSchedulingJobs());
             service.StopAllSchedule(false);
@@ -143,7 +136,7 @@ namespace Tests
                 Arguments = new Hashtable { { "text", "w" }, { "count", 0 } }, RepeatIntervalDayExp = "0.000001", RepeatCount = 1,
                 RepeatInterval = TimeSpan.FromMilliseconds(1) });
 
-            Assert.True(WaitFor(() => target.Count == 2 && service.GetSchedulingJobs().Count == 0));
+            Assert.True(TestSupport.WaitFor(() => target.Count == 2 && service.GetSchedulingJobs().Count == 0, 10));
             service.StopAllSchedule(false);
         }
 
@@ -155,7 +148,7 @@ namespace Tests
             service.AddJobSchedule(new JobSchedule { JobName = "slow", JobGroup = "g", EvalExpression = "schedSlow.Slow", Stateful = true,
                 Arguments = new Hashtable { { "text", "s" } }, RepeatInterval = TimeSpan.FromMilliseconds(5), RepeatCount = -1 });
 
-            Assert.True(WaitFor(() => target.Count >= 3));
+            Assert.True(TestSupport.WaitFor(() => target.Count >= 3, 10));
             service.StopAllSchedule(true);
             int count = target.Count;
             Thread.Sleep(100);

@@ -18,10 +18,7 @@ namespace Tests
         public SiteServer()
         {
             string web = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../example/web"));
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestSupport.FreePort();
             Url = "http://127.0.0.1:" + port + "/";
             ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}/bin/WebHost.exe\" --address 127.0.0.1 --port {1} --root \"{0}\"", web, port));
             start.UseShellExecute = false;

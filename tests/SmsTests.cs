@@ -15,12 +15,6 @@ namespace Tests
             return new Worker("127.0.0.1", gateway.Port, "901234", password, "10658888", 2) { SendInterval = 0.05, ReceiveInterval = 0.05 };
         }
 
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50);
-            return done();
-        }
-
         [Fact]
         public void MessagesReachTheGatewayAndAreReportedSubmitted()
         {
@@ -32,7 +26,7 @@ namespace Tests
                 string one = worker.SendMessage("13800000001", "hello");
                 Thread.Sleep(5);
                 string many = worker.SendMessage("13800000002,13800000003", "你好", "1");
-                Assert.True(WaitFor(() => { lock (events) return events.Count >= 2; }));
+                Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 2; }, 5));
                 Assert.Equal(new[] { "SUBMIT|1|" + one, "SUBMIT|1|" + many }, events);
                 Submission[] got = gateway.Submissions;
                 Assert.Equal(new[] { "13800000001" }, got[0].Destinations);
@@ -55,7 +49,7 @@ namespace Tests
                 worker.OnMessageReceived += (a, b, c) => { lock (events) events.Add(a + "|" + b); };
                 worker.OnWorkerClosing += q => closing = q;
                 string id = worker.SendMessage("13800000001", "hello");
-                Assert.True(WaitFor(() => { lock (events) return events.Contains("SUBMIT|-1"); }));
+                Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Contains("SUBMIT|-1"); }, 5));
                 Queue left = worker.Reset();
                 Assert.Equal(id, ((string[])left.Peek())[1]);
                 worker.Dispose();
@@ -75,7 +69,7 @@ namespace Tests
                 worker.OnMessageReceived += (a, b, c) => got = a + "|" + b + "|" + c;
                 worker.BeginReceiveMessage();
                 Assert.Equal(1, gateway.Deliver("13800000009", "10658888", "回复 ok"));
-                Assert.True(WaitFor(() => got != null));
+                Assert.True(TestSupport.WaitFor(() => got != null, 5));
                 Assert.Equal("13800000009|10658888|回复 ok", got);
             }
         }

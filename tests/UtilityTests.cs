@@ -124,7 +124,7 @@ namespace Tests
         public void UrlResponseReturnsTheBodyOfOkOnly()
         {
             HttpListener listener = new HttpListener();
-            string url = "http://127.0.0.1:" + FreePort() + "/";
+            string url = "http://127.0.0.1:" + TestSupport.FreePort() + "/";
             listener.Prefixes.Add(url);
             listener.Start();
             try
@@ -151,15 +151,6 @@ namespace Tests
                 listener.Close();
             }
         }
-
-        static int FreePort()
-        {
-            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
     }
 
     public class SettingsTests
@@ -171,22 +162,13 @@ namespace Tests
         [Fact]
         public void SettingsComeFromTheHostConfiguration()
         {
-            AppDomain domain = AppDomain.CreateDomain("settings", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.DoCallBack(ReadSettings);
-                string files = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files");
-                Assert.Equal("adm_|||" + files + @"|\\fs01\share", domain.GetData("settings"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            string files = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files");
+            Assert.Equal("adm_|||" + files + @"|\\fs01\share", TestSupport.InFreshDomain(ReadSettings, null));
         }
 
         static void ReadSettings()
         {
-            AppDomain.CurrentDomain.SetData("settings", string.Join("|", DefaultAttribute.ADMIN_PWD_PREFIX, ConfigManager.GetConfig("Missing"),
+            AppDomain.CurrentDomain.SetData("result", string.Join("|", DefaultAttribute.ADMIN_PWD_PREFIX, ConfigManager.GetConfig("Missing"),
                 Util.GetPhysicalFolder("Missing"), Util.GetPhysicalFolder("Files"), Util.GetPhysicalFolder("Share")));
         }
 

@@ -70,10 +70,7 @@ namespace Tests
 
         private static ServiceHost Host(Worker worker, bool includeExceptionDetail, out string address)
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/Worker";
-            free.Stop();
+            address = "http://127.0.0.1:" + TestSupport.FreePort() + "/Worker";
             ServiceHost host = new ServiceHost(worker, new Uri(address));
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
             host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = includeExceptionDetail;
@@ -100,23 +97,11 @@ namespace Tests
                     Assert.Contains(dispatcher.Endpoints[0].DispatchRuntime.MessageInspectors, i => i is DispatchMessageInspector);
                     Assert.DoesNotContain(((ChannelDispatcher)plain.ChannelDispatchers[0]).ErrorHandlers, h => h is FaultErrorHandler);
 
-                    // Client configuration is read in a fresh domain: once System.Web has run, Mono reads no config.
-                    AppDomain domain = AppDomain.CreateDomain("wcf", null, AppDomain.CurrentDomain.SetupInformation);
-                    try
-                    {
-                        domain.SetData("address", address);
-                        domain.DoCallBack(CallThroughClientBase);
-                        Assert.Equal("True|Closed", domain.GetData("client"));
-                    }
-                    finally
-                    {
-                        AppDomain.Unload(domain);
-                    }
+                    Assert.Equal("True|Closed", TestSupport.InFreshDomain(CallThroughClientBase, address));
                     Assert.True(probe.ScopeOpenInCall);
                     Assert.False(probe.ScopeOpenAfterCall);
                     Assert.Equal("session", probe.SessionId);
-                    for (int i = 0; i < 200 && gateway.Submissions.Length == 0; i++)
-                        System.Threading.Thread.Sleep(50);
+                    TestSupport.WaitFor(() => gateway.Submissions.Length > 0, 10);
                     Assert.Equal("13800000001", gateway.Submissions.Single().Destinations[0]);
                 }
                 finally
@@ -129,14 +114,14 @@ namespace Tests
 
         private static void CallThroughClientBase()
         {
-            Framework.ServiceModel.ClientBase<IWorker> client = new Framework.ServiceModel.ClientBase<IWorker>("Worker", (string)AppDomain.CurrentDomain.GetData("address"));
+            Framework.ServiceModel.ClientBase<IWorker> client = new Framework.ServiceModel.ClientBase<IWorker>("Worker", (string)AppDomain.CurrentDomain.GetData("input"));
             bool intercepted = client.Endpoint.Behaviors.Find<InterceptBehavior>() != null;
             client.Endpoint.Behaviors.Add(new CredentialBehavior());
             using (client)
             {
                 client.Channel.SendMessage("13800000001", "hello", "1");
             }
-            AppDomain.CurrentDomain.SetData("client", intercepted + "|" + client.State);
+            AppDomain.CurrentDomain.SetData("result", intercepted + "|" + client.State);
         }
 
         [Fact]
