@@ -196,6 +196,10 @@ namespace Tests
             QueryInfo del = new QueryInfo { QueryObject = "delete from DataItem i where i.Qty > :Qty" };
             del.Parameters["Qty"] = 30;
             Assert.Equal(1, Common.ExecuteUpdate(del));
+            QueryInfo update = new QueryInfo { QueryObject = "update DataItem set Qty = :Qty where Name = :Name" };
+            update.Parameters["Qty"] = 6;
+            update.Parameters["Name"] = "item06";
+            Assert.Equal(1, Common.ExecuteUpdate(update));
             QueryInfo rest = DataSetup.Query("DataItem i", 0);
             rest.OrderBy.Add("i.Qty");
             Assert.Equal(new[] { 0, 1, 2, 5, 6 }, Common.FindList(rest).Cast<DataItem>().Select(i => i.Qty).Take(5));
@@ -311,9 +315,11 @@ namespace Tests
             DataSetup.Reset(20);
             QueryInfo oracle = new QueryInfo { CustomSQL = "select name, qty from data_item i where qty >= :Qty", TotalCount = 1, StartRecord = 20, PageSize = 10 };
             oracle.Parameters["Qty"] = 0;
-            Assert.ThrowsAny<DbException>(() => Common.ExecuteRowMapper(oracle, typeof(ItemRow).AssemblyQualifiedName));
+            oracle.OrderBy.Add("i.qty");
+            PostgresException sent = Assert.IsType<PostgresException>(Record.Exception(() => Common.ExecuteRowMapper(oracle, typeof(ItemRow).AssemblyQualifiedName)));
             Assert.Equal(10, oracle.StartRecord);
-            Assert.Equal("SELECT r2.* FROM ( SELECT rownum rn,r1.* FROM ( select name, qty from data_item i where qty >= :Qty ) r1 WHERE rownum <= 20 ) r2 WHERE r2.rn > 10", oracle.QueryObject);
+            Assert.Equal("SELECT r2.* FROM ( SELECT rownum rn,r1.* FROM ( select name, qty from data_item i where qty >= :Qty order by i.qty ) r1 WHERE rownum <= 20 ) r2 WHERE r2.rn > 10", oracle.QueryObject);
+            Assert.EndsWith("r2.rn > 10", sent.Statement.SQL);
 
             CommonService sqlServer = DataSetup.NewCommon(new CommonService(), "@");
             QueryInfo tops = new QueryInfo { CustomSQL = "SELECT name, qty from data_item i where qty >= :Qty", TotalCount = 1, StartRecord = 5, PageSize = 10 };
@@ -321,9 +327,10 @@ namespace Tests
             Assert.Throws<Exception>(() => sqlServer.ExecuteDataSet(tops));
             tops.TotalCount = 1;
             tops.OrderBy.Add("i.qty DESC");
-            Assert.ThrowsAny<DbException>(() => sqlServer.ExecuteDataSet(tops));
+            sent = Assert.IsType<PostgresException>(Record.Exception(() => sqlServer.ExecuteDataSet(tops)));
             Assert.Equal(0, tops.StartRecord);
             Assert.Equal("SELECT r2.* FROM(SELECT TOP 5 r1.* FROM(SELECT TOP 5  name, qty from data_item i where qty >= @Qty order by i.qty DESC) r1 ORDER BY qty ASC)r2 ORDER BY qty DESC", tops.QueryObject);
+            Assert.EndsWith("r2 ORDER BY qty DESC", sent.Statement.SQL);
         }
 
         [Fact]
@@ -337,13 +344,30 @@ namespace Tests
             info.Parameters["Name"] = "item05";
             odbc.ExecuteRowMapper(info, typeof(ItemRow).AssemblyQualifiedName);
             Assert.Equal(new[] { 6, 7, 8, 9 }, info.List.Cast<ItemRow>().Select(r => r.Qty));
+            info.TotalCount = 1;
+            info.PageSize = 1;
+            info.Parameters["Qty"] = 2;
+            info.Parameters["Name"] = "item05";
+            odbc.ExecuteRowMapper(info, typeof(ItemRow).AssemblyQualifiedName);
+            Assert.Equal(new[] { 6 }, info.List.Cast<ItemRow>().Select(r => r.Qty));
 
             GenericService generic = new GenericService { Dao = new GenericDao { AdoTemplate = new Spring.Data.Generic.AdoTemplate(DataSetup.Provider("?")) } };
-            QueryInfo last = new QueryInfo { CustomSQL = "select name, qty from (select name, qty from data_item order by qty) t where qty >= :Qty", TotalCount = 1, StartRecord = 50, PageSize = 5 };
+            QueryInfo last = new QueryInfo { CustomSQL = "select name, qty from data_item where qty >= :Qty", TotalCount = 1, StartRecord = 50, PageSize = 5 };
             last.Parameters["Qty"] = 0;
-            Assert.Equal(new[] { 10, 11 }, generic.ExecuteRowMapper<ItemRow>(last).Select(r => r.Qty));
+            last.OrderBy.Add("qty desc");
+            Assert.Equal(new[] { 1, 0 }, generic.ExecuteRowMapper<ItemRow>(last).Select(r => r.Qty));
             Assert.Equal(12, last.TotalCount);
-            Assert.Equal(0L, Convert.ToInt64(generic.ExecuteScalar(new QueryInfo { CustomSQL = "select count(*) from data_item where qty > 100" })));
+            last.TotalCount = 1;
+            last.StartRecord = 0;
+            last.PageSize = 1;
+            Assert.Equal(new[] { 11 }, generic.ExecuteRowMapper<ItemRow>(last).Select(r => r.Qty));
+
+            QueryInfo count = new QueryInfo { CustomSQL = "select count(*) from data_item where qty >= :Min and name <> :Skip" };
+            count.Parameters["Skip"] = "item05";
+            count.Parameters["Min"] = 3;
+            Assert.Equal(8L, Convert.ToInt64(generic.ExecuteScalar(count)));
+            Assert.Equal(3, count.Parameters["Min"]);
+            Assert.Equal(8L, Convert.ToInt64(generic.ExecuteScalar(count)));
 
             QueryInfo proc = new QueryInfo { NamedQuery = "data_total", TotalCount = 1 };
             proc.Parameters["RETURN_VALUE"] = DBNull.Value;
@@ -369,10 +393,18 @@ namespace Tests
             generic.FindByQueryInfo<DataItem>(info);
             Assert.Equal(5, info.TotalCount);
             Assert.Equal(new[] { 5, 4 }, info.List.Cast<DataItem>().Select(i => i.Qty));
+            QueryInfo shaped = DataSetup.Query("select i.Name as Name, i.Qty as Qty from DataItem i", 6);
+            shaped.Transformer = typeof(ItemRow);
+            shaped.TotalCount = 1;
+            shaped.PageSize = 1;
+            generic.FindByQueryInfo<ItemRow>(shaped);
+            Assert.Equal(2, shaped.TotalCount);
+            Assert.Single(shaped.List);
 
-            QueryInfo rows = new QueryInfo { CustomSQL = "select name, qty from data_item where qty > :Qty order by qty" };
+            QueryInfo rows = new QueryInfo { CustomSQL = "select name, qty from data_item where qty > :Qty" };
             rows.Parameters["Qty"] = 5;
-            Assert.Equal(new[] { "item06", "item07" }, generic.ExecuteRowMapper<ItemRow>(rows).Select(r => r.Name));
+            rows.OrderBy.Add("qty desc");
+            Assert.Equal(new[] { "item07", "item06" }, generic.ExecuteRowMapper<ItemRow>(rows).Select(r => r.Name));
             Assert.Equal(2, generic.ExecuteDataSet(rows).Tables[0].Rows.Count);
             QueryInfo update = new QueryInfo { CustomSQL = "update data_item set code = :Code where qty > :Qty" };
             update.Parameters["Code"] = "big";

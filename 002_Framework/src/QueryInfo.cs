@@ -15,6 +15,7 @@ namespace Framework
     public class QueryInfo
     {
         private static readonly Regex WhereClause = new Regex(@"\bwhere\b", RegexOptions.IgnoreCase);
+        private static readonly Regex EntityName = new Regex(@"^\s*[\w.]+(\s+\w+)?\s*$");
 
         private IDictionary<string, object> parameters;
         private IDictionary<string, string> where;
@@ -99,7 +100,7 @@ namespace Framework
         public string ToHQLString()
         {
             string hql = QueryObject ?? string.Empty;
-            if (hql.IndexOf("from", StringComparison.OrdinalIgnoreCase) < 0)
+            if (hql.IndexOf("from", StringComparison.OrdinalIgnoreCase) < 0 && EntityName.IsMatch(hql))
                 hql = "from " + hql;
             return AppendWhere(hql);
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using Spring.Data.Common;
@@ -13,16 +14,19 @@ namespace Framework.Impl.Dao
         private static readonly Regex NamedParameter = new Regex(@"(?<!:):([A-Za-z_]\w*)");
 
         /// <summary>
-        /// Turns each ":name" into "?" and adds, in that order, a parameter holding that value.
+        /// Turns each ":name" into "?" and adds, in that order, a parameter holding that value;
+        /// info.Parameters is put in the same order, by which FetchOutputParameters pairs them back.
         /// </summary>
         public static void ToOdbcTextCommand(IDbParameters ps, QueryInfo info, ref string commandText)
         {
+            IDictionary<string, object> ordered = new Dictionary<string, object>();
             commandText = NamedParameter.Replace(commandText, delegate(Match m)
             {
                 string name = m.Groups[1].Value;
-                ps.Add(name, null).Value = info.Parameters[name];
+                ps.Add(name, null).Value = ordered[name] = info.Parameters[name];
                 return "?";
             });
+            info.Parameters = ordered;
         }
 
         /// <summary>

@@ -344,6 +344,8 @@ namespace Framework.Impl.Dao
             IDbParameters ps = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
             
             ClassicRowMapper rowMapper = new ClassicRowMapper(type);
+            // Paged SQL holds the ordering inside its wrapper; ODBC pages on the client and keeps it.
+            string orderBy = info.ToOrderBy();
 
             bool hasTotalCountAndOutputPara = false;
             if (info.TotalCount == 1)
@@ -370,15 +372,15 @@ namespace Framework.Impl.Dao
                         rowMapper.Start = info.StartRecord;
                         rowMapper.Limit = info.PageSize;
                     }
+                    else
+                        orderBy = string.Empty;
                     #endregion
                 }
             }
 
-            // ToOrderBy is appended again, so for paged SQL the ordering appears both inside and
-            // after the wrapper.
             IList ret = AdoTemplate.QueryWithRowMapper(info.NamedQuery == null
                         ? CommandType.Text : CommandType.StoredProcedure,
-                        info.QueryObject + info.ToOrderBy(), rowMapper, ps);
+                        info.QueryObject + orderBy, rowMapper, ps);
 
             if (hasTotalCountAndOutputPara)
                 AdoAccessorHelper.FetchOutputParameters(ps, info);
@@ -405,6 +407,7 @@ namespace Framework.Impl.Dao
             IDbParameters ps = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
 
             DataSet ds = new DataSet();
+            string orderBy = info.ToOrderBy();
             bool hasTotalCountAndOutputPara = false;
             int i;
             if (info.TotalCount == 1)
@@ -424,12 +427,14 @@ namespace Framework.Impl.Dao
                         Convert.ToInt32(adoTemplate.ExecuteScalar(CommandType.Text, countsql, ps));
 
                     AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
+                    if (AdoTemplate.DbProvider.DbMetadata.ParameterNamePrefix != "?")
+                        orderBy = string.Empty;
                 }
             }
 
             i = AdoTemplate.DataSetFillWithParameters(ds, info.NamedQuery == null
                     ? CommandType.Text : CommandType.StoredProcedure,
-                    info.QueryObject + info.ToOrderBy(), ps);
+                    info.QueryObject + orderBy, ps);
 
             if (hasTotalCountAndOutputPara)
                 AdoAccessorHelper.FetchOutputParameters(ps, info);

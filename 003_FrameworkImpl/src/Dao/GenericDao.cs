@@ -142,6 +142,7 @@ namespace Framework.Impl.Dao
 
 				IQuery query = session.CreateQuery(countStr);
 				ClassicDao.SetParameters(query, info, this.HibernateTemplate);
+				query.SetResultTransformer(null);
 				return query.UniqueResult<long>();
 			});
 			return Convert.ToInt32(count);
@@ -237,6 +238,8 @@ namespace Framework.Impl.Dao
 		{
 			IDbParameters Parameters = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
             GenericRowMapper<T> mapper = new GenericRowMapper<T>();
+            // Paged SQL holds the ordering inside its wrapper; ODBC pages on the client and keeps it.
+            string orderBy = info.ToOrderBy();
 
 			//上古的BUG
             //According to Microsoft's documentation,
@@ -267,11 +270,13 @@ namespace Framework.Impl.Dao
 						mapper.Start = info.StartRecord;
 						mapper.Limit = info.PageSize;
 					}
+					else
+						orderBy = string.Empty;
 				}
 			}
 			//if has paging, order should changed
             IList<T> list = AdoTemplate.QueryWithRowMapper<T>(info.NamedQuery == null ?
-                    CommandType.Text : CommandType.StoredProcedure, info.QueryObject, mapper, Parameters);
+                    CommandType.Text : CommandType.StoredProcedure, info.QueryObject + orderBy, mapper, Parameters);
             if (hasPaged)
                 AdoAccessorHelper.FetchOutputParameters(Parameters, info);
 

@@ -49,15 +49,12 @@ namespace Framework.Impl.Dao
                     }
                     skipped++;
                 }
-                else
-                {
-                    T item = (T)mapper.Build(reader);
+                T item = (T)mapper.Build(reader);
 
-                    // NextResult stops the caller's read loop once the page is full.
-                    if (rowNum + skipped >= this.Start + this.Limit)
-                        reader.NextResult();
-                    return item;
-                }
+                // NextResult stops the caller's read loop once the page is full.
+                if (rowNum + skipped >= this.Start + this.Limit)
+                    reader.NextResult();
+                return item;
             }
 
             return (T)mapper.Build(reader);
