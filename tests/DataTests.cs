@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.Odbc;
 using System.Linq;
-using Common.Logging;
 using Common.Logging.Simple;
 using Framework;
 using Framework.Domain;
@@ -415,8 +414,7 @@ namespace Tests
         [Fact]
         public void InspectorServiceLogsWatchedIds()
         {
-            CapturingLoggerFactoryAdapter log = LogManager.Adapter as CapturingLoggerFactoryAdapter ?? new CapturingLoggerFactoryAdapter();
-            LogManager.Adapter = log;
+            CapturingLoggerFactoryAdapter log = TestSupport.Log;
             List<DataItem> items = DataSetup.Reset(3);
             InspectorService inspector = DataSetup.NewCommon(new InspectorService(), ":");
             inspector.InspectIds = items[1].Id + ",other";

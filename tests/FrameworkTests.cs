@@ -43,6 +43,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ContextServesARegistrationMadeAfterAnEarlyCall()
+        {
+            Assert.Equal("late", TestSupport.InFreshDomain(EarlyCallThenStart, null));
+        }
+
+        private static void EarlyCallThenStart()
+        {
+            Assert.Throws<InvalidOperationException>(() => ApplicationContext.GetContext());
+            Spring.Context.Support.ContextRegistry.RegisterContext(new Spring.Context.Support.StaticApplicationContext { Name = "late" });
+            AppDomain.CurrentDomain.SetData("result", ApplicationContext.GetContext().Name);
+        }
+
+        [Fact]
         public void ContextLooksUpByNameAndType()
         {
             TestSupport.Context.RegisterObject("fw.list", new ArrayList { 1 });

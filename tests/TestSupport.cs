@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Common.Logging;
+using Common.Logging.Simple;
 using Spring.Context.Support;
 
 namespace Tests
@@ -12,6 +14,9 @@ namespace Tests
     /// </summary>
     public static class TestSupport
     {
+        /// <summary>Every log line written once the tests' context is registered.</summary>
+        public static readonly CapturingLoggerFactoryAdapter Log = new CapturingLoggerFactoryAdapter();
+
         public static readonly StaticApplicationContext Context = Register();
 
         /// <summary>PostgreSQL test database, overridable through BACKEND_PG.</summary>
@@ -55,6 +60,7 @@ namespace Tests
             StaticApplicationContext ctx = new StaticApplicationContext();
             ctx.Name = "tests";
             ContextRegistry.RegisterContext(ctx);
+            LogManager.Adapter = Log;
             return ctx;
         }
     }

@@ -21,8 +21,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The SMS worker hosted over WCF with the interception behavior. ICommonService can't be hosted on
-    /// Mono (its ServiceKnownType provider is called with null), so IWorker carries the calls.
+    /// The SMS worker hosted over WCF with the interception behavior. ICommonService can't be called on
+    /// Mono (the client side calls its ServiceKnownType provider with null), so IWorker carries the calls.
     /// </summary>
     public class WcfTests
     {
@@ -94,6 +94,8 @@ namespace Tests
                 {
                     ChannelDispatcher dispatcher = (ChannelDispatcher)host.ChannelDispatchers[0];
                     Assert.Contains(dispatcher.ErrorHandlers, h => h is FaultErrorHandler);
+                    // No channel can be faulted here, so the Abort itself is not run; a using block reaches the class's own Dispose.
+                    Assert.Equal(typeof(Framework.ServiceModel.ClientBase<IWorker>), typeof(Framework.ServiceModel.ClientBase<IWorker>).GetInterfaceMap(typeof(IDisposable)).TargetMethods[0].DeclaringType);
                     Assert.Contains(dispatcher.Endpoints[0].DispatchRuntime.MessageInspectors, i => i is DispatchMessageInspector);
                     Assert.DoesNotContain(((ChannelDispatcher)plain.ChannelDispatchers[0]).ErrorHandlers, h => h is FaultErrorHandler);
 
@@ -101,6 +103,7 @@ namespace Tests
                     Assert.True(probe.ScopeOpenInCall);
                     Assert.False(probe.ScopeOpenAfterCall);
                     Assert.Equal("session", probe.SessionId);
+                    Assert.Contains(TestSupport.Log.LoggerEvents.ToArray(), e => e.Source.Name == typeof(DispatchMessageInspector).FullName && e.RenderedMessage.StartsWith("IDispatchMessageInspector.AfterReceiveRequest"));
                     TestSupport.WaitFor(() => gateway.Submissions.Length > 0, 10);
                     Assert.Equal("13800000001", gateway.Submissions.Single().Destinations[0]);
                 }

@@ -105,8 +105,7 @@ namespace Tests
         [Fact]
         public void LogsGoThroughCommonLogging()
         {
-            CapturingLoggerFactoryAdapter capture = LogManager.Adapter as CapturingLoggerFactoryAdapter ?? new CapturingLoggerFactoryAdapter();
-            LogManager.Adapter = capture;
+            CapturingLoggerFactoryAdapter capture = TestSupport.Log;
             InPage(() =>
             {
                 Exception boom = new InvalidOperationException("boom");

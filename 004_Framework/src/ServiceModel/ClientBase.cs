@@ -10,7 +10,7 @@ using Common.Logging;
 namespace Framework.ServiceModel
 {
     #region ClientBase
-    public class ClientBase<TChannel> : System.ServiceModel.ClientBase<TChannel>, IClientBase<TChannel>, IClientBase
+    public class ClientBase<TChannel> : System.ServiceModel.ClientBase<TChannel>, IClientBase<TChannel>, IClientBase, IDisposable
         where TChannel : class
     {
         private System.ServiceModel.Description.ClientCredentials credentials;

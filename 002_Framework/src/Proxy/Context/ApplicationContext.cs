@@ -33,11 +33,11 @@ namespace Framework.Proxy.Context
                 {
                     if(singletonCtx == null)
                     {
-                        singletonCtx = new ApplicationContext();
-                        // Throws here if the configured container cannot be built, leaving
-                        // singletonCtx set but without a Spring context, so later calls fail in
-                        // SpringContext.
-                        singletonCtx.SpringContext = ContextRegistry.GetContext();
+                        ApplicationContext context = new ApplicationContext();
+                        // Throws here if the configured container cannot be built; the facade is
+                        // stored only once it holds the context, so a later call tries again.
+                        context.SpringContext = ContextRegistry.GetContext();
+                        singletonCtx = context;
                     }
                 }
             }

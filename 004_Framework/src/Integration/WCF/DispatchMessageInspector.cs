@@ -9,7 +9,7 @@ namespace Framework.Integration.WCF
 {
     public class DispatchMessageInspector : IDispatchMessageInspector
     {
-        static readonly ILog LOG = LogManager.GetLogger( typeof( ClientMessageInspector ) );
+        static readonly ILog LOG = LogManager.GetLogger( typeof( DispatchMessageInspector ) );
 
         private bool logEnabled;
 
