@@ -119,6 +119,10 @@ namespace Tests
             Trigger trigger = service.Scheduler.GetTrigger("a", "wg");
             trigger.Triggered(service.Scheduler.GetCalendar("wh"));
             Assert.Equal(new DateTime(2030, 1, 9, 16, 0, 0), trigger.GetNextFireTimeUtc());
+            Trigger ending = service.Scheduler.GetTrigger("b", "wg");
+            ending.EndTimeUtc = new DateTime(2030, 1, 9, 12, 0, 0, DateTimeKind.Utc);
+            ending.Triggered(service.Scheduler.GetCalendar("wh"));
+            Assert.Null(ending.GetNextFireTimeUtc());
 
             Assert.Equal(3, service.GetSchedulingJobs().Count);
             service.DeleteJobGroup("wg");

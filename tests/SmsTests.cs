@@ -28,6 +28,10 @@ namespace Tests
                 string many = worker.SendMessage("13800000002,13800000003", "你好", "1");
                 Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 2; }, 5));
                 Assert.Equal(new[] { "SUBMIT|1|" + one, "SUBMIT|1|" + many }, events);
+                worker.Logout("test");
+                string again = worker.SendMessage("13800000004", "again");
+                Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 3; }, 5));
+                Assert.Equal("SUBMIT|1|" + again, events[2]);
                 Submission[] got = gateway.Submissions;
                 Assert.Equal(new[] { "13800000001" }, got[0].Destinations);
                 Assert.Equal("hello", got[0].Content);

@@ -633,8 +633,9 @@ namespace Framework.Impl.Quartz
             if (WorkHourCalendar != null)
             {
                 // Steps from the stored nextFireTimeUtc, not from afterTimeUtc, by the current day
-                // interval.
-                return this.WorkHourCalendar.GetNextIncludedTimeUtc(nextFireTimeUtc, CurrentTriggerDayInterval);
+                // interval; a time at or past the end gives none.
+                DateTime? next = this.WorkHourCalendar.GetNextIncludedTimeUtc(nextFireTimeUtc, CurrentTriggerDayInterval);
+                return endMillis <= next ? null : next;
             }
 
             // Whole intervals elapsed plus one. E.g. 70 s after start at a 30 s interval gives 2 +

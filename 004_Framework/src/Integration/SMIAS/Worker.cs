@@ -39,6 +39,9 @@ namespace Framework.Integration.SMIAS
                                 this.m_SMSClient.Close();
                             }
                             m_SMSClient = new Manager();
+                            // A new Manager starts without the response handler, so one attached
+                            // to the old Manager is attached again.
+                            if (HookedOnResponse) m_SMSClient.OnResponse += new Manager.ResponseEventHandler(CMPPResponseEventHandler);
                             m_SMSClient.ServiceType = ServiceType;
                             m_SMSClient.MessageMode = MessageMode;
                             // Values of 100 or less are ignored, leaving the Manager's own buffer
