@@ -94,6 +94,8 @@ namespace Tests
 
             panel.DataContainer = typeof(Person);
             Assert.Equal("Zed", ((Person)panel.SaveData(0)).Name);
+            panel.LoadData(new Person(), 0);
+            Assert.Equal("", age.Text);
             Assert.Throws<Exception>(() => panel.LoadData(0));
             panel.LoadData(new Hashtable { { "Name", null } }, 0);
             Assert.Equal("", name.Text);
@@ -175,6 +177,7 @@ namespace Tests
             Person t = new Panel().TransformData<Person>(values);
             Assert.Equal(new object[] { "Al", 5, Level.High, false }, new object[] { t.Name, t.Age, t.Level, t.Active });
             Assert.Equal(0, BindingPanel.TransformData2<Person>(null).Age);
+            Assert.Equal(Level.High, BindingPanel.TransformData2<Person>(new Hashtable { { "Level", 2 } }).Level);
         }
     }
 }

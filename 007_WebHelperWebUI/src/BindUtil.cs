@@ -40,16 +40,13 @@ namespace WebHelper.Web.UI
         /// <param name="data"></param>
         public static void SetControlValue(object data, Type dataType, WebControl UIControl)
         {
-            // Reference equality below compares a boxed data value with a freshly boxed default,
-            // so it is true only when both are null; a boxed zero never compares equal and is not
-            // mapped to null.
             string strValue = null;
 
             // 几种特殊情况。
             if (dataType != null)
             {
                 // 如果是Nullable类型，则将NullValue转换为null值。
-                if (data != null && data == GetNullInternal(dataType))
+                if (data != null && data.Equals(GetNullInternal(dataType)))
                     data = null;
 
                 // 如果是枚举类型, 则必须先转换为基础整数类型。
@@ -167,7 +164,7 @@ namespace WebHelper.Web.UI
         public static object ChangeType(object value, Type conversionType)
         {
             // 处理枚举。
-            if (conversionType.IsEnum) return Enum.Parse(conversionType, Enum.GetName(conversionType, int.Parse((string)value)));
+            if (conversionType.IsEnum) return Enum.Parse(conversionType, Enum.GetName(conversionType, Convert.ToInt32(value)));
 
             // 处理可null类型。
             if (conversionType.IsGenericType &&

@@ -132,7 +132,7 @@ namespace WebControls.Web.UI
         public static void SetControlValue(object data, Type dataType, WebControl UIControl)
         {
             string strTest = null;
-            if (data != null && data == GetNullInternal(dataType)) {
+            if (data != null && data.Equals(GetNullInternal(dataType))) {
                 data = null;
             }
             string formatter = UIControl.Attributes["Format"];
