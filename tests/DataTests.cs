@@ -404,7 +404,7 @@ namespace Tests
             rows.Parameters["Qty"] = 5;
             rows.OrderBy.Add("qty desc");
             Assert.Equal(new[] { "item07", "item06" }, generic.ExecuteRowMapper<ItemRow>(rows).Select(r => r.Name));
-            Assert.Equal(2, generic.ExecuteDataSet(rows).Tables[0].Rows.Count);
+            Assert.Equal(new[] { "item07", "item06" }, generic.ExecuteDataSet(rows).Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["name"]));
             QueryInfo update = new QueryInfo { CustomSQL = "update data_item set code = :Code where qty > :Qty" };
             update.Parameters["Code"] = "big";
             update.Parameters["Qty"] = 5;

@@ -306,6 +306,7 @@ namespace Framework.Impl.Dao
 		{
 			IDbParameters Parameters = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
 			DataSet ds = new DataSet();
+            string orderBy = info.ToOrderBy();
 			bool hasPaged = false;
             int first;
 			if (info.TotalCount == 1) //good luck
@@ -323,10 +324,12 @@ namespace Framework.Impl.Dao
                           AdoTemplate.ExecuteScalar(CommandType.Text, countStr, Parameters));
 					// add SQL syntax for pagenation
 					AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
+					if (AdoTemplate.DbProvider.DbMetadata.ParameterNamePrefix != "?")
+						orderBy = string.Empty;
 				}
 			}
             first = AdoTemplate.ClassicAdoTemplate.DataSetFillWithParameters(ds, info.NamedQuery == null ?
-                CommandType.Text : CommandType.StoredProcedure, info.QueryObject, Parameters);
+                CommandType.Text : CommandType.StoredProcedure, info.QueryObject + orderBy, Parameters);
             if (hasPaged)
                 AdoAccessorHelper.FetchOutputParameters(Parameters, info);
 
