@@ -44,8 +44,7 @@ namespace Tests
         /// <summary>
         /// Runs the callback in a new domain, which reads the test configuration afresh (once System.Web
         /// has run, Mono reads none in this one); the callback finds the input and sets the result as
-        /// domain data. The domain is not unloaded: after an unload, later tests here were seen with
-        /// stale thread-static values (a completed TransactionScope met by Npgsql).
+        /// domain data. The domain is not unloaded.
         /// </summary>
         public static object InFreshDomain(CrossAppDomainDelegate callback, object input)
         {

@@ -73,7 +73,9 @@ namespace Tests
             address = "http://127.0.0.1:" + TestSupport.FreePort() + "/Worker";
             ServiceHost host = new ServiceHost(worker, new Uri(address));
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
-            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = includeExceptionDetail;
+            ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
+            debug.IncludeExceptionDetailInFaults = includeExceptionDetail;
+            debug.HttpHelpPageEnabled = false; // on Mono the help page leaves a completed TransactionScope on this thread
             host.AddServiceEndpoint(typeof(IWorker), new BasicHttpBinding(), "").Behaviors.Add(new InterceptBehavior());
             host.Open();
             return host;
