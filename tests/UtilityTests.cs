@@ -73,6 +73,7 @@ namespace Tests
         {
             Assert.True(Util.HasSqlInject("1; DROP TABLE users"));
             Assert.True(Util.HasSqlInject("x'; EXEC sp"));
+            Assert.True(Util.HasSqlInject("1;drop\ttable users") && Util.HasSqlInject("x';exec('sp')"));
             Assert.False(Util.HasSqlInject("select the updated list"));
             Assert.False(Util.HasSqlInject(null));
             Assert.Equal("管理员", Util.GetUserType("SysAdmin"));

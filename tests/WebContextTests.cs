@@ -99,6 +99,7 @@ namespace Tests
                 Util.AddScaner("scans", "up.aspx");
                 Assert.Equal("IntialScaner('scans');\nIntialScaner('scans','up.aspx');\n", Script);
                 Assert.StartsWith("<script language='javascript' for='MyTwain' event='RecvFileName(sPostedFileName, bIsPosted)'>", output.ToString());
+                Assert.EndsWith("</script>", output.ToString());
             });
         }
 
@@ -122,22 +123,25 @@ namespace Tests
         }
 
         [Fact]
-        public void CaptchaKeepsItsHashInTheSession()
+        public void CaptchaHashInTheSessionAnswersOneCheck()
         {
             InPage(() =>
             {
                 MemoryStream image = new MemoryStream();
                 JSUtil.GetCaptchaImage(image);
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.ToArray().Take(2));
-                byte[] hash = Convert.FromBase64String((string)HttpContext.Current.Session["CaptchaImageHash"]);
+                string stored = (string)HttpContext.Current.Session["CaptchaImageHash"];
+                byte[] hash = Convert.FromBase64String(stored);
                 MD5 md5 = MD5.Create();
                 byte[] text = new byte[4];
                 for (int i = 0; i < 26 * 26 * 26 * 26 && !md5.ComputeHash(text).SequenceEqual(hash); i++)
                     for (int k = 0, n = i; k < 4; k++, n /= 26) text[k] = (byte)('a' + n % 26);
                 string code = Encoding.ASCII.GetString(text).ToUpper();
-                Assert.True(JSUtil.IsValidCaptcha(code));
                 Assert.True(JSUtil.IsValidCaptcha(code.ToLower()));
+                Assert.False(JSUtil.IsValidCaptcha(code));
+                HttpContext.Current.Session["CaptchaImageHash"] = stored;
                 Assert.False(JSUtil.IsValidCaptcha(code + "X"));
+                Assert.False(JSUtil.IsValidCaptcha(code));
                 Assert.Equal("Captcha string can't be null.", Assert.Throws<Exception>(() => JSUtil.IsValidCaptcha("")).Message);
             });
         }

@@ -239,7 +239,7 @@ namespace Utility
                 xt.Load(CurrentPage.Server.MapPath(xsltPath));
                 CurrentPage.Response.ContentType = "application/vnd.ms-excel";
                 CurrentPage.Response.AppendHeader("Content-disposition", "attachment;filename=ExportData.xls");
-                CurrentPage.Response.Charset = Encoding.Default.EncodingName;
+                CurrentPage.Response.Charset = Encoding.Default.WebName;
 
                 xt.Transform(xdoc, null, CurrentPage.Response.Output);
                 CurrentPage.Response.Flush();
@@ -262,6 +262,8 @@ namespace Utility
                         CurrentPage.Response.Clear();
                         CurrentPage.Response.End();
                     }
+                    else
+                        throw new FileNotFoundException("找不到文件" + Path.GetFileName(filePath), filePath);
 
                 System.IO.Stream fs = null;
                 byte[] temp = new byte[10000];
@@ -424,7 +426,10 @@ namespace Utility
             if (string.IsNullOrEmpty(inputCaptcha))
                 throw new Exception("Captcha string can't be null.");
 
-            return CaptchaGenerator.Instance.IsValidCaptcha(inputCaptcha, (string)CurrentPage.Session[CaptchaImageHash]);
+            // One image answers one check, right or wrong: its hash leaves the session here.
+            string captchaHash = (string)CurrentPage.Session[CaptchaImageHash];
+            CurrentPage.Session.Remove(CaptchaImageHash);
+            return CaptchaGenerator.Instance.IsValidCaptcha(inputCaptcha, captchaHash);
         }
     }
 }

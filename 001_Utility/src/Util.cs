@@ -450,7 +450,7 @@ namespace Utility
 
 
 
-            String js = "<script language='javascript' for='MyTwain' event='RecvFileName(sPostedFileName, bIsPosted)'> if(bIsPosted)alert('文件上传成功,文件名为:'+sPostedFileName);else alert('文件上传不成功,文件保存在本机路径为:'+sPostedFileName);";
+            String js = "<script language='javascript' for='MyTwain' event='RecvFileName(sPostedFileName, bIsPosted)'> if(bIsPosted)alert('文件上传成功,文件名为:'+sPostedFileName);else alert('文件上传不成功,文件保存在本机路径为:'+sPostedFileName);</script>";
             HttpContext.Current.Response.Write(js);
         }
         /// <summary>
@@ -536,7 +536,7 @@ namespace Utility
             return " ";
         }
 #region 正则表达式
-        static Regex regExSql = new Regex(@"insert |update |delete |drop table|truncate |xp_cmdshell|exec ", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        static Regex regExSql = new Regex(@"(insert|update|delete|truncate|exec)\b|drop\W+table|xp_cmdshell", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 #endregion
 
 #region 枚举处理

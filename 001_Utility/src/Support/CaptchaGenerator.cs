@@ -62,7 +62,7 @@ namespace Utility.Support
 
             SizeF size;
             float fontSize = rect.Height + 1;
-            Font font;
+            Font font = null;
 
             StringFormat format = new StringFormat();
             format.Alignment = StringAlignment.Center;
@@ -71,6 +71,7 @@ namespace Utility.Support
             do
             {
                 fontSize--;
+                if (font != null) font.Dispose();
                 font = new Font(fontFamily, fontSize, FontStyle.Bold);
                 size = graph.MeasureString(text, font, new SizeF(width,
                     height), format);
@@ -96,6 +97,7 @@ namespace Utility.Support
             matrix.Translate(0F, 0F);
             path.Warp(points, rect, matrix, WarpMode.Perspective, 0F);
 
+            hatchBrush.Dispose();
             hatchBrush = new HatchBrush(HatchStyle.DashedUpwardDiagonal,
                 Color.DarkGray, Color.Black);
             graph.FillPath(hatchBrush, path);
@@ -112,6 +114,9 @@ namespace Utility.Support
 
             font.Dispose();
             hatchBrush.Dispose();
+            path.Dispose();
+            matrix.Dispose();
+            format.Dispose();
             graph.Dispose();
 
             Captcha captcha = new Captcha();

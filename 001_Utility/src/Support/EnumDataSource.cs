@@ -87,9 +87,9 @@ namespace Utility.Support
                 throw new NotSupportedException ("Can not support type: " + enumType.FullName);
             }
 
-            foreach (int value in Enum.GetValues(enumType))
+            foreach (object value in Enum.GetValues(enumType))
             {
-                Add(new EnumAdapter(enumType, value));
+                Add(new EnumAdapter(enumType, Convert.ToInt32(value)));
             }
         }
     }
@@ -109,7 +109,7 @@ namespace Utility.Support
         /// </summary>
         public EnumAdapter(Type type, int value)
         {
-            if (!Enum.IsDefined(type, value))
+            if (!Enum.IsDefined(type, Enum.ToObject(type, value)))
             {
                 throw new ArgumentException(string.Format("{0} is not defined in {1}", value, type.Name), "value");
             }

@@ -19,6 +19,7 @@ namespace Utility.Support
         private const int LOGON32_LOGON_NEW_CREDENTIALS = 9;
 
         private WindowsImpersonationContext context;
+        private WindowsIdentity identity;
         private IntPtr token;
 
         //以下声明LogonUser方法
@@ -91,7 +92,8 @@ namespace Utility.Support
                     Marshal.GetLastWin32Error() + ",Pls re-check your domain and account.");
 
             // Impersonation covers the current thread until Undo runs in Dispose.
-            context = new WindowsIdentity(token).Impersonate();
+            identity = new WindowsIdentity(token);
+            context = identity.Impersonate();
         }
 
         #region IDisposable 成员
@@ -107,6 +109,7 @@ namespace Utility.Support
             if (context != null)
             {
                 context.Undo();
+                identity.Dispose();
                 CloseHandle(token);
             }
         }

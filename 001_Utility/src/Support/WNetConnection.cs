@@ -78,7 +78,7 @@ namespace Utility.Support
 
         public static bool DisconnectMapPath(string _mappedPath)
         {
-            WNetAddConnection2ReturnCode returnCode = (WNetAddConnection2ReturnCode)WNetCancelConnection2(_mappedPath, 0, 0);
+            WNetAddConnection2ReturnCode returnCode = (WNetAddConnection2ReturnCode)WNetCancelConnection2(_mappedPath, CONNECT_UPDATE_PROFILE, 0);
 
             if (returnCode != WNetAddConnection2ReturnCode.NO_ERROR)
             {
