@@ -74,7 +74,8 @@ namespace Framework.IService
             if (KnowAssemblys.Count == 0)
                 LoadAppDomainTypes();
             GetTypeFromAssembly(callerAssembly);
-            return KnowTypes.ToArray();
+            // Copied under the lock that guards the adds, so no scan runs during the copy.
+            lock (syncObj) return KnowTypes.ToArray();
         }
 
         public static Type[] GetKnownTypes()
@@ -85,7 +86,7 @@ namespace Framework.IService
             if (KnowAssemblys.Count == 0)
                 LoadAppDomainTypes();
             GetTypeFromAssembly(callerAssembly);
-            return KnowTypes.ToArray();
+            lock (syncObj) return KnowTypes.ToArray();
         }
 
         private static void LoadAppDomainTypes()
