@@ -74,6 +74,7 @@ namespace Tests
     <filter name='minQty' condition='qty &gt;= :MinQty'/>
   </class>
   <query name='DataItemsByCode'>from DataItem i where i.Code = :Code order by i.Name</query>
+  <query name='DataItemsNotCoded'>from DataItem i where i.Code &lt;&gt; :Code</query>
   <filter-def name='minQty'><filter-param name='MinQty' type='Int32'/></filter-def>
 </hibernate-mapping>";
 
@@ -216,6 +217,9 @@ namespace Tests
             Assert.Equal(new[] { "item00", "item02", "item04" }, DataSetup.InScope(() => Common.FindList(named)).Cast<DataItem>().Select(i => i.Name));
             named.Parameters["Code"] = "odd";
             Assert.Equal(3, Common.FindList(named).Count);
+            QueryInfo other = new QueryInfo { NamedQuery = "DataItemsNotCoded" };
+            other.Parameters["Code"] = null;
+            Assert.Empty(Common.FindList(other));
 
             QueryInfo filtered = new QueryInfo { QueryObject = "from DataItem i" };
             filtered.Filters["MinQty"] = "minQty";
@@ -253,6 +257,12 @@ namespace Tests
             }
             Common.SaveOrUpdateRecursively(group, new[] { "Items" });
             Assert.Null(group.Items);
+            DataGroup box = new DataGroup { Name = "box", Items = new ArrayList { new DataItem { Name = "nail", DataGroup = new DataGroup() } } };
+            DataItem nail = (DataItem)box.Items[0];
+            box.State.MarkNew();
+            nail.State.MarkNew();
+            Common.SaveOrUpdateRecursively(box, new[] { "Items.DataGroup" });
+            Assert.Same(box, nail.DataGroup);
 
             QueryInfo info = new QueryInfo { QueryObject = "from DataItem i where i.DataGroup.Name = :Name" };
             info.Parameters["Name"] = "tools";
@@ -300,6 +310,9 @@ namespace Tests
 
             CommonService sqlServerStyle = DataSetup.NewCommon(new CommonService(), "@");
             Assert.Equal(6L, sqlServerStyle.ExecuteScalar(count));
+            QueryInfo at = new QueryInfo { CustomSQL = "select to_char(:At, 'HH24:MI') || ' 12:30'" };
+            at.Parameters["At"] = new DateTime(2030, 1, 7, 16, 45, 0);
+            Assert.Equal("16:45 12:30", sqlServerStyle.ExecuteScalar(at));
 
             QueryInfo proc = new QueryInfo { NamedQuery = "data_total", QueryObject = "data_total", TotalCount = 1 };
             proc.Parameters["p_min"] = 8;
@@ -427,6 +440,7 @@ namespace Tests
             items[1].State.MarkDirty();
             inspector.SaveOrUpdate(items[1]);
             Assert.Contains(logged(), m => m.StartsWith("SaveOrUpdate"));
+            Assert.Throws<ArgumentException>(() => inspector.SaveOrUpdate(new ItemRow()));
         }
 
         [Fact]

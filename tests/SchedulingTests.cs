@@ -119,6 +119,8 @@ namespace Tests
             Trigger trigger = service.Scheduler.GetTrigger("a", "wg");
             trigger.Triggered(service.Scheduler.GetCalendar("wh"));
             Assert.Equal(new DateTime(2030, 1, 9, 16, 0, 0), trigger.GetNextFireTimeUtc());
+            // from the time asked for: 7 h on Monday the 14th from 10:00, then 5 h on Tuesday
+            Assert.Equal(new DateTime(2030, 1, 15, 14, 0, 0), trigger.GetFireTimeAfter(new DateTime(2030, 1, 14, 10, 0, 0, DateTimeKind.Utc)));
             Trigger ending = service.Scheduler.GetTrigger("b", "wg");
             ending.EndTimeUtc = new DateTime(2030, 1, 9, 12, 0, 0, DateTimeKind.Utc);
             ending.Triggered(service.Scheduler.GetCalendar("wh"));
@@ -129,6 +131,16 @@ namespace Tests
             Assert.Empty(service.GetSchedulingJobsByGroup("wg"));
             Assert.Single(service.GetSchedulingJobs());
             service.StopAllSchedule(false);
+        }
+
+        [Fact]
+        public void DayIntervalWithoutStartTimeOrWorkCalendar()
+        {
+            CommonService service = Service(null, null);
+            service.AddJobSchedule(new JobSchedule { JobName = "later", JobGroup = "g", EvalExpression = "none.Run", RepeatIntervalDayExp = "1" });
+            Assert.InRange(service.Scheduler.GetTrigger("later", "g").StartTimeUtc, DateTime.UtcNow.AddHours(23), DateTime.UtcNow.AddHours(24));
+            service.StopAllSchedule(false);
+            Assert.Null(new WorkHourTrigger("once", "g", Monday16).GetFireTimeAfter(Monday16.AddHours(1)));
         }
 
         [Fact]

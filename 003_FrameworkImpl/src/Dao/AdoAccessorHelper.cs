@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Spring.Data.Common;
 using Spring.Data.Core;
 
@@ -194,17 +195,19 @@ namespace Framework.Impl.Dao
             if (paraNamePrefix != "?")
             {
                 // Query text is written with ':' names and rewritten to the provider prefix, e.g.
-                // "@" for SQL Server.
+                // "@" for SQL Server; only the parameters' names are rewritten, so a colon in a
+                // literal such as '12:30' stays.
                 if (paraNamePrefix != ":")
-                    commandText = commandText.Replace(":", paraNamePrefix);
+                    foreach (string name in info.Parameters.Keys)
+                        commandText = Regex.Replace(commandText, ":" + Regex.Escape(name) + @"\b", paraNamePrefix + name);
 
                 foreach (KeyValuePair<string, object> p in info.Parameters)
                 {
                     ps.Add(p.Key, null).Value = p.Value;
                     if (p.Value is DateTime)
                     {
-                        // DateTime values are bound as Date, so the time part may be lost.
-                        ps[p.Key].DbType = DbType.Date;
+                        // DateTime values are bound as DateTime, so the time part is kept.
+                        ps[p.Key].DbType = DbType.DateTime;
                     }
                 }
             }
@@ -294,18 +297,21 @@ namespace Framework.Impl.Dao
         {
             if (foracleDbTypeInfo == null)
             {
+                // The property is published only after the cursor value, so a caller that sees the
+                // property also sees the cursor.
                 Type t = p.GetType();
-                foracleDbTypeInfo = t.GetProperty("OracleType");
-                if (foracleDbTypeInfo != null)
-                    frefCursor = Enum.Parse(foracleDbTypeInfo.PropertyType, "Cursor");
+                PropertyInfo typeInfo = t.GetProperty("OracleType");
+                if (typeInfo != null)
+                    frefCursor = Enum.Parse(typeInfo.PropertyType, "Cursor");
                 else
                 {
-                    foracleDbTypeInfo = t.GetProperty("OracleDbType");
-                    if (foracleDbTypeInfo != null)
-                        frefCursor = Enum.Parse(foracleDbTypeInfo.PropertyType, "RefCursor");
+                    typeInfo = t.GetProperty("OracleDbType");
+                    if (typeInfo != null)
+                        frefCursor = Enum.Parse(typeInfo.PropertyType, "RefCursor");
                     else
                         frefCursor = string.Empty;
                 }
+                foracleDbTypeInfo = typeInfo;
             }
             return foracleDbTypeInfo;
         }

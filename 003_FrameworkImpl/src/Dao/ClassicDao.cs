@@ -178,13 +178,13 @@ namespace Framework.Impl.Dao
                 foreach (KeyValuePair<string, object> kvp in info.Parameters)
                 {
                     // In named queries, "= :p" with a null value is rewritten to "is null",
-                    // because "= null" never matches.
+                    // because "= null" never matches; "<>", ">=" and the like are left as they are.
                     if ((wherePos > 0) && (kvp.Value == null))
                     {
                         bool findIsNull = false;
                         if (newhql == null)
                             newhql = new StringBuilder(q.QueryString);
-                        Regex re = new Regex(string.Format(@"([=><]+)(\s*):{0}", kvp.Key));
+                        Regex re = new Regex(string.Format(@"(?<![<>!])(=)(\s*):{0}\b", kvp.Key));
                         MatchCollection matches = re.Matches(newhql.ToString());
                         // Replaces from the last match backward so that earlier match indexes
                         // remain valid.

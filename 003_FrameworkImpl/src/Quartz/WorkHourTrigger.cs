@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Quartz;
 
@@ -56,7 +57,8 @@ namespace Framework.Impl.Quartz
         /// <summary>
         /// Parsed day intervals, cached after the first read. A null or empty expression gives a
         /// single interval of 0.01 days, which is 14.4 minutes. Each entry goes through
-        /// double.Parse with the current culture, so a malformed entry throws FormatException here.
+        /// double.Parse with the invariant culture ("0.5" whatever the host's culture), so a
+        /// malformed entry throws FormatException here.
         /// </summary>
         private double[] TriggerDayInterval
         {
@@ -72,7 +74,7 @@ namespace Framework.Impl.Quartz
                         _triggerDayInterval = new double[s.Length];
 
                         for (int i = s.Length - 1; i >= 0; i--)
-                            _triggerDayInterval[i] = double.Parse(s[i]);
+                            _triggerDayInterval[i] = double.Parse(s[i], CultureInfo.InvariantCulture);
                     }
                 }
                 return _triggerDayInterval;
@@ -603,9 +605,11 @@ namespace Framework.Impl.Quartz
                 afterTimeUtc = DateTime.UtcNow;
             }
 
-            // With no repeats, steps to the next time the work calendar includes.
+            // With no repeats, steps to the next time the work calendar includes; without one the
+            // start was the only fire.
             if (repeatCount == 0 && afterTimeUtc.Value.CompareTo(StartTimeUtc) >= 0)
             {
+                if (WorkHourCalendar == null) return null;
                 return ((BaseCalendar)WorkHourCalendar).GetNextIncludedTimeUtc(afterTimeUtc.Value);
             }
 
@@ -632,9 +636,9 @@ namespace Framework.Impl.Quartz
             //以工作日历来计算
             if (WorkHourCalendar != null)
             {
-                // Steps from the stored nextFireTimeUtc, not from afterTimeUtc, by the current day
-                // interval; a time at or past the end gives none.
-                DateTime? next = this.WorkHourCalendar.GetNextIncludedTimeUtc(nextFireTimeUtc, CurrentTriggerDayInterval);
+                // Steps from afterTimeUtc by the current day interval; a time at or past the end
+                // gives none.
+                DateTime? next = this.WorkHourCalendar.GetNextIncludedTimeUtc(afterTimeUtc, CurrentTriggerDayInterval);
                 return endMillis <= next ? null : next;
             }
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Data;
+using System.Globalization;
 
 using Framework.Domain;
 using Framework.IDao;
@@ -187,7 +188,7 @@ namespace Framework.Impl.Service
                     if (!string.IsNullOrEmpty(sch.RepeatIntervalDayExp))
                     {
                         string[] tempRepeatIntervalDay = sch.RepeatIntervalDayExp.Split(',');
-                        sch.StartTime = sch.StartTime.Value.AddDays(Double.Parse(tempRepeatIntervalDay[0]));
+                        sch.StartTime = (sch.StartTime ?? DateTime.Now).AddDays(Double.Parse(tempRepeatIntervalDay[0], CultureInfo.InvariantCulture));
                     }
                     trigger = new SimpleTriggerObject();
                     trigger.Name = sch.JobName;
@@ -537,10 +538,10 @@ namespace Framework.Impl.Service
 						object propValue = ReflectionUtil.GetPropertyValue(obj, props[i]);
 						if (propValue != null)
 						{
-							FindEntityRecursively(propValue, entity, list, props, ++i);
+							FindEntityRecursively(propValue, entity, list, props, i + 1);
 
 							if (propValue.GetType().GetInterface("IList") != null)
-								ReflectionUtil.SetPropertyValue(entity, props[i - 1], null);
+								ReflectionUtil.SetPropertyValue(entity, props[i], null);
 						}
 					}
 

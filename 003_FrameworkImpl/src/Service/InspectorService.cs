@@ -36,10 +36,12 @@ namespace Framework.Impl.Service
             {
                 if (m_inspectId == null)
                 {
-                    m_inspectId = new Hashtable();
+                    // Filled before it is published, so another thread never sees a part of it.
+                    IDictionary inspectId = new Hashtable();
                     string[] ids = this.InspectIds.Split(',');
                     foreach (string id in ids)
-                        m_inspectId.Add(id, null);//文本框无特定类型
+                        inspectId.Add(id, null);//文本框无特定类型
+                    m_inspectId = inspectId;
                 }
                 return m_inspectId;
             }
@@ -97,7 +99,7 @@ namespace Framework.Impl.Service
         public override object SaveOrUpdate(object obj)
         {
             Entity ent = obj as Entity;
-            if (ent.Id != null && InspectId.Contains(ent.Id))
+            if (ent != null && ent.Id != null && InspectId.Contains(ent.Id))
             {
                 GetDescription("SaveOrUpdate", ent);
             }
