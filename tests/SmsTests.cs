@@ -24,14 +24,17 @@ namespace Tests
                 List<string> events = new List<string>();
                 worker.OnMessageReceived += (a, b, c) => { lock (events) events.Add(a + "|" + b + "|" + c); };
                 string one = worker.SendMessage("13800000001", "hello");
-                Thread.Sleep(5);
                 string many = worker.SendMessage("13800000002,13800000003", "你好", "1");
+                Assert.NotEqual(one, many);
                 Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 2; }, 5));
                 Assert.Equal(new[] { "SUBMIT|1|" + one, "SUBMIT|1|" + many }, events);
                 worker.Logout("test");
                 string again = worker.SendMessage("13800000004", "again");
                 Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 3; }, 5));
                 Assert.Equal("SUBMIT|1|" + again, events[2]);
+                string unsendable = worker.SendMessage("13800000005", "fee", "256");
+                Assert.True(TestSupport.WaitFor(() => { lock (events) return events.Count >= 4; }, 5));
+                Assert.Equal("SUBMIT|-1|" + unsendable, events[3]);
                 Submission[] got = gateway.Submissions;
                 Assert.Equal(new[] { "13800000001" }, got[0].Destinations);
                 Assert.Equal("hello", got[0].Content);
@@ -70,11 +73,15 @@ namespace Tests
             using (Worker worker = NewWorker(gateway, "secret"))
             {
                 string got = null;
-                worker.OnMessageReceived += (a, b, c) => got = a + "|" + b + "|" + c;
+                worker.OnMessageReceived += (a, b, c) => { got = a + "|" + b + "|" + c; if (c == "fail") throw new InvalidOperationException(c); };
                 worker.BeginReceiveMessage();
                 Assert.Equal(1, gateway.Deliver("13800000009", "10658888", "回复 ok"));
                 Assert.True(TestSupport.WaitFor(() => got != null, 5));
                 Assert.Equal("13800000009|10658888|回复 ok", got);
+                // a receiver that fails starts a new one
+                gateway.Deliver("13800000009", "10658888", "fail");
+                gateway.Deliver("13800000009", "10658888", "again");
+                Assert.True(TestSupport.WaitFor(() => got.EndsWith("again"), 5));
             }
         }
     }

@@ -10,6 +10,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Web;
 using System.Web.Hosting;
+using System.Xml;
 using AopAlliance.Intercept;
 using Framework.Impl.Dao;
 using Framework.Integration.SMIAS;
@@ -45,6 +46,36 @@ namespace Tests
             {
                 ScopeOpenAfterCall = Scope.IsOpen;
             }
+        }
+
+        /// <summary>A reply body that notes whether the session scope is open while it is written.</summary>
+        private class ScopeProbeBody : BodyWriter
+        {
+            private readonly SessionScope scope;
+            public bool? OpenWhenWritten;
+
+            public ScopeProbeBody(SessionScope scope) : base(false) { this.scope = scope; }
+
+            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
+            {
+                OpenWhenWritten = scope.IsOpen;
+                writer.WriteElementString("done", "");
+            }
+        }
+
+        [Fact]
+        public void ReplyIsWrittenWhileTheSessionScopeIsOpen()
+        {
+            SessionScope scope = new SessionScope(DataSetup.SessionFactory);
+            DispatchMessageInspector inspector = new DispatchMessageInspector(false, scope);
+            Message message = Message.CreateMessage(MessageVersion.Soap11, "urn:IWorker/SendMessage");
+            inspector.AfterReceiveRequest(ref message, null, null);
+            ScopeProbeBody body = new ScopeProbeBody(scope);
+            message = Message.CreateMessage(MessageVersion.Soap11, "urn:IWorker/SendMessageResponse", body);
+            inspector.BeforeSendReply(ref message, null);
+            Assert.False(scope.IsOpen);
+            message.WriteMessage(XmlDictionaryWriter.CreateTextWriter(Stream.Null));
+            Assert.True(body.OpenWhenWritten);
         }
 
         /// <summary>Puts the credential interceptor, through the proxy factory, around a client inspector.</summary>

@@ -76,14 +76,24 @@ namespace Framework.ServiceModel
 
         /// <summary>
         /// A faulted channel cannot be closed, since Close throws, so it is aborted; any other
-        /// state is closed normally.
+        /// state is closed normally, and aborted when closing fails.
         /// </summary>
         public void Dispose()
         {
             if (State == CommunicationState.Faulted)
                 Abort();
             else
-                Close();
+            {
+                try
+                {
+                    Close();
+                }
+                catch
+                {
+                    Abort();
+                    throw;
+                }
+            }
         }
         #endregion
     }

@@ -154,7 +154,7 @@ namespace Framework.Integration.SMIAS
         }
         
         //等待管理 
-        private Dictionary<string, GlideItem> m_window;
+        private Dictionary<string, GlideItem> m_window = new Dictionary<string, GlideItem>();
         /// <summary>
         /// 已发送的消息。等待服务器回执的消息。键值是序列号码
         /// </summary>
@@ -162,8 +162,8 @@ namespace Framework.Integration.SMIAS
         {
             get
             {
-                // Plain Dictionary, read and changed both by the sender thread and by the response
-                // handler on the connection's thread.
+                // Read and changed both by the sender thread and by the response handler on the
+                // connection's thread, so each use locks it.
                 if (m_window == null) m_window = new Dictionary<string, GlideItem>();
 
                 return m_window;
@@ -177,9 +177,7 @@ namespace Framework.Integration.SMIAS
 			// to be accepted as a list.
 			if (String.IsNullOrEmpty(destAddresses) || (destAddresses.Length >15 && destAddresses.IndexOf(",")<0)) throw new ArgumentException("短信接收人不能为空，且应为'逗号'分隔.");
 
-            // The id is the local time to the millisecond, so two messages queued in the same
-            // millisecond get the same id.
-            string msID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            string msID = NewMessageId();
             
             // Queue item layout: [0] retry count as text, [1] message id, [2] destinations, [3]
             // content, and optionally [4] fee type.
@@ -206,7 +204,7 @@ namespace Framework.Integration.SMIAS
             // An empty fee type falls back to the FeeType property, which defaults to 3.
             if (String.IsNullOrEmpty(feeType)) feeType = FeeType.ToString();
 
-            string msID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            string msID = NewMessageId();
 
             SendQueue.Enqueue(new string[] { "0", msID, destAddresses, content, feeType });
 
@@ -219,6 +217,24 @@ namespace Framework.Integration.SMIAS
 
 
 
+
+        private static long lastMessageId;
+        private static readonly object messageIdLock = new object();
+
+        /// <summary>
+        /// The local time to the millisecond, or one more than the last id when that is not
+        /// later, so two messages queued in the same millisecond get different ids.
+        /// </summary>
+        private static string NewMessageId()
+        {
+            long id = long.Parse(DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+            lock (messageIdLock)
+            {
+                if (id <= lastMessageId) id = lastMessageId + 1;
+                lastMessageId = id;
+            }
+            return id.ToString();
+        }
 
 		#region 发送
 		private bool IsSending { get; set; }
@@ -341,7 +357,7 @@ namespace Framework.Integration.SMIAS
                         // Only sends that return a sequence id are tracked; the key is the
                         // sequence id the submit response will carry.
                         if (!String.IsNullOrEmpty(sequeceId))
-                            GlideWindow.Add(sequeceId, new GlideItem { SentOn = DateTime.Now, MessageId = msId, SequenceId = sequeceId });
+                            lock (GlideWindow) GlideWindow.Add(sequeceId, new GlideItem { SentOn = DateTime.Now, MessageId = msId, SequenceId = sequeceId });
 
                         LastSenderActiveOn = DateTime.Now;
 
@@ -350,7 +366,7 @@ namespace Framework.Integration.SMIAS
                     {
                         logger.Error(String.Format("Send Error: DEST={1} CONTENT={2} ID={0}. Message re-add to Sending Queue.", msId, msg[2], msg[3]), ex);
                         // msg[0] is the retry count; a message is queued again at most three times
-                        // and then dropped silently.
+                        // and then dropped, reported as "SUBMIT", "-1" with its id.
                         Int32 i = Int32.Parse(msg[0]);
 
                         if (i < 3)
@@ -358,6 +374,7 @@ namespace Framework.Integration.SMIAS
                             msg[0] = (i + 1).ToString();
                             SendQueue.Enqueue(msg);
                         }
+                        else if (this.OnMessageReceived != null) OnMessageReceived("SUBMIT", "-1", msId);
                     }
 
 
@@ -444,8 +461,9 @@ namespace Framework.Integration.SMIAS
                     HookedOnResponse = true;
 				}
 
-				// A leftover receiver thread is aborted so only one receiver runs.
-				if (ReceiverThread != null )
+				// A leftover receiver thread is aborted so only one receiver runs; a receiver
+				// restarting itself from its own error handler is left to end by itself.
+				if (ReceiverThread != null && ReceiverThread != Thread.CurrentThread)
 				{
 					try
 					{
@@ -485,12 +503,15 @@ namespace Framework.Integration.SMIAS
             else if (resp is CMPP_SUBMIT_RESP)
             {
                 string msId = resp.Header.Sequence_Id.ToString();
-                if (GlideWindow.ContainsKey(msId))
+                lock (GlideWindow)
                 {
-                    // Event arguments "SUBMIT", "1", message id report success; "0" reports a
-                    // timeout and "-1" a connection failure.
-                    OnMessageReceived("SUBMIT", "1", GlideWindow[msId].MessageId);
-                    GlideWindow.Remove(msId);
+                    if (GlideWindow.ContainsKey(msId))
+                    {
+                        // Event arguments "SUBMIT", "1", message id report success; "0" reports a
+                        // timeout and "-1" a connection failure or a message given up.
+                        OnMessageReceived("SUBMIT", "1", GlideWindow[msId].MessageId);
+                        GlideWindow.Remove(msId);
+                    }
                 }
             }
         }
@@ -502,6 +523,7 @@ namespace Framework.Integration.SMIAS
         {
             var now = DateTime.Now;
             List<string> removeList = new List<string>();
+            lock (GlideWindow)
             foreach (var glide in GlideWindow.Values)
             {
                 // An entry older than GlideTimeout minutes in total is reported as timed out.
@@ -514,16 +536,19 @@ namespace Framework.Integration.SMIAS
 
             try
             {
-                // Keys are removed after the loop because a Dictionary cannot be changed while it
-                // is enumerated.
-                foreach (var key in removeList) GlideWindow.Remove(key);
-
-                // Above three times GlideSize (90 by default), every pending entry is dropped
-                // without any status event.
-                if (GlideWindow.Count > GlideSize * 3)
+                lock (GlideWindow)
                 {
-                    logger.Error("ReceiveMessage error: '" + GlideWindow.Count + "' messages have no status response.");
-                    GlideWindow.Clear();
+                    // Keys are removed after the loop because a Dictionary cannot be changed while it
+                    // is enumerated.
+                    foreach (var key in removeList) GlideWindow.Remove(key);
+
+                    // Above three times GlideSize (90 by default), every pending entry is dropped
+                    // without any status event.
+                    if (GlideWindow.Count > GlideSize * 3)
+                    {
+                        logger.Error("ReceiveMessage error: '" + GlideWindow.Count + "' messages have no status response.");
+                        GlideWindow.Clear();
+                    }
                 }
             }
             catch

@@ -46,9 +46,13 @@ namespace Framework.Integration.WCF
 
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
-            // The scope is closed before the reply is logged and sent; anything lazy loaded while
-            // serializing the reply runs after the session is closed.
-            if( Osiv != null ) Osiv.Close();
+            // The reply is written into a buffer while the scope is still open, so what it loads
+            // lazily is read before the scope is closed and the reply is logged and sent.
+            if( Osiv != null )
+            {
+                reply = reply.CreateBufferedCopy(int.MaxValue).CreateMessage();
+                Osiv.Close();
+            }
 
             if (logEnabled && LOG.IsDebugEnabled)
             {
