@@ -21,6 +21,7 @@ namespace Tests
             public int Age { get; set; }
             public bool Active { get; set; }
             public Level Level { get; set; }
+            public Level? Rank { get; set; }
             public string Note { get; set; }
         }
 
@@ -64,15 +65,16 @@ namespace Tests
         {
             TextBox name = Text("txt_Name_D1"), age = Text("txt_Age_D1");
             CheckBox active = new CheckBox { ID = "chk_Active_D1" };
-            DropDownList level = Levels();
-            Panel panel = new Panel(name, age, active, level, new Label { ID = "lbl_Note_D1" });
-            panel.LoadData(new Person { Name = "Ann", Age = 5, Active = true, Level = Level.High }, 0);
-            Assert.Equal(new object[] { "Ann", "5", true, "2" }, new object[] { name.Text, age.Text, active.Checked, level.SelectedValue });
+            DropDownList level = Levels(), rank = Levels();
+            rank.ID = "ddl_Rank_D1";
+            Panel panel = new Panel(name, age, active, level, rank, new Label { ID = "lbl_Note_D1" });
+            panel.LoadData(new Person { Name = "Ann", Age = 5, Active = true, Level = Level.High, Rank = Level.High }, 0);
+            Assert.Equal(new object[] { "Ann", "5", true, "2", "2" }, new object[] { name.Text, age.Text, active.Checked, level.SelectedValue, rank.SelectedValue });
 
             name.Text = " Zed ";
             age.Text = "7";
             Person p = panel.SaveData<Person>(0);
-            Assert.Equal(new object[] { "Zed", 7, true, Level.High, "" }, new object[] { p.Name, p.Age, p.Active, p.Level, p.Note });
+            Assert.Equal(new object[] { "Zed", 7, true, Level.High, Level.High, "" }, new object[] { p.Name, p.Age, p.Active, p.Level, p.Rank, p.Note });
 
             IDictionary d = new Hashtable { { "Note", "old" } };
             panel.SaveData(d, 0);
@@ -89,6 +91,10 @@ namespace Tests
             age.Text = "";
             panel.SaveData(row, 0);
             Assert.Equal(DBNull.Value, row["Age"]);
+            panel.DataContainer = row;
+            DataRow fresh = (DataRow)panel.SaveData(0);
+            Assert.Equal(new object[] { "Zed", DBNull.Value }, fresh.ItemArray);
+            Assert.NotSame(row, fresh);
             panel.LoadData(row, 0);
             Assert.Equal("", age.Text);
 

@@ -20,17 +20,16 @@ namespace WebHelper.Web.UI
         /// <param name="UIControl"></param>
         public static void ClearControlValue(WebControl UIControl)
         {
-            // Dispatch order matters: any control that is not a TextBox, ListControl or CheckBox
-            // is cast to Label, so a different WebControl type yields a null cast and a
-            // NullReferenceException here. ListControl is reset to its first item, which throws if
-            // the list has no items.
+            // Dispatch order matters: only a TextBox, ListControl, CheckBox or Label is cleared,
+            // any other WebControl is left as it is. ListControl is reset to its first item, which
+            // throws if the list has no items.
             if (UIControl is TextBox)
                 (UIControl as TextBox).Text = string.Empty;
             else if (UIControl is ListControl)
                 (UIControl as ListControl).SelectedIndex = 0;
             else if (UIControl is CheckBox)
                 (UIControl as CheckBox).Checked = false;
-            else
+            else if (UIControl is Label)
                 (UIControl as Label).Text = string.Empty;
         }
 
@@ -50,7 +49,8 @@ namespace WebHelper.Web.UI
                     data = null;
 
                 // 如果是枚举类型, 则必须先转换为基础整数类型。
-                if (dataType.IsEnum)
+                // A nullable enum's value is an enum too.
+                if (dataType.IsEnum || data != null && data.GetType().IsEnum)
                 {
                     // Enums are converted to their Int32 form so that the written text matches
                     // list item values such as "2" rather than enum names.
@@ -80,13 +80,14 @@ namespace WebHelper.Web.UI
             else if (UIControl is ListControl)
             {
                 // A value missing from the list makes SelectedValue throw; that error is
-                // swallowed, leaving the previous selection in place.
+                // swallowed and the previous selection cleared, so no stale item stays selected.
                 try
                 {
                     (UIControl as ListControl).SelectedValue = strValue;
                 }
                 catch
                 {
+                    (UIControl as ListControl).ClearSelection();
                 }
             }
             else if (UIControl is CheckBox)
@@ -100,7 +101,7 @@ namespace WebHelper.Web.UI
                 else
                     (UIControl as CheckBox).Checked = bool.Parse(strValue);
             }
-            else
+            else if (UIControl is Label)
                 (UIControl as Label).Text = strValue;
         }
 
@@ -176,6 +177,8 @@ namespace WebHelper.Web.UI
                     return null;
                 NullableConverter nullableConverter = new NullableConverter(conversionType);
                 conversionType = nullableConverter.UnderlyingType;
+                // A nullable enum is read as its enum.
+                if (conversionType.IsEnum) return ChangeType(value, conversionType);
             }
 
             // 使用标准的类型转换函数。

@@ -573,7 +573,7 @@ namespace WebHelper.Web.UI
             // With no container, saving goes into a new string-keyed dictionary.
             if (DataContainer != null)
             {
-                if (DataContainer is DataTable)
+                if (DataContainer is DataTable || DataContainer is DataRow)
                     instance = CreateDataRow();
                 else if (DataContainer is IDictionary)
                     instance = CreateDictionary();
@@ -683,7 +683,8 @@ namespace WebHelper.Web.UI
         /// </summary>
         private DataRow CreateDataRow()
         {
-            DataTable dataTable = DataContainer as DataTable;
+            // A row container gives a new row of its table.
+            DataTable dataTable = DataContainer as DataTable ?? (DataContainer as DataRow).Table;
             // The row is built from a schema-only clone in its own DataSet, so the caller's table
             // gains no rows.
             DataSet tempDataSet = new DataSet();

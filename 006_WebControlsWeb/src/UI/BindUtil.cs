@@ -142,7 +142,7 @@ namespace WebControls.Web.UI
                 if (data != null) {
                     Type dataDepict = data.GetType();
                     if (dataDepict.IsEnum)
-                        strTest = ((int)data).ToString();
+                        strTest = ((Enum)data).ToString("D");
                     else
                         strTest = Convert.ToString(data);
                 }
