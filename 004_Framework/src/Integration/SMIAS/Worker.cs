@@ -162,10 +162,8 @@ namespace Framework.Integration.SMIAS
         {
             get
             {
-                // Read and changed both by the sender thread and by the response handler on the
-                // connection's thread, so each use locks it.
-                if (m_window == null) m_window = new Dictionary<string, GlideItem>();
-
+                // Made with the Worker, so both the sender thread and the response handler on the
+                // connection's thread lock this same dictionary around each use.
                 return m_window;
             }
         }
