@@ -391,8 +391,7 @@ namespace Utility
 			IList<EnumDataSource<T>.EnumAdapter> list = GetEnumDataSource<T>();
 			foreach(EnumDataSource<T>.EnumAdapter e in list)
 			{
-				T tmp = e.Value;
-				if( tmp.Equals(val) )
+				if( e.Value.Equals(val) )
 					return e.DisplayValue;
 			}
 			return null;
