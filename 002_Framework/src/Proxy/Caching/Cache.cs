@@ -67,7 +67,7 @@ namespace Framework.Proxy.Caching
         /// <param name="keys">对象keys集合</param>
         public void RemoveAll(ICollection keys)
         {
-            SpringCache.RemoveAll((ICollection)keys);
+            SpringCache.RemoveAll(keys);
         }
         /// <summary>
         /// 移除缓存对象
