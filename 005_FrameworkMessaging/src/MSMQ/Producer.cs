@@ -41,17 +41,17 @@ namespace Framework.Messaging.MSMQ {
             if (string.IsNullOrEmpty(req.DestinationId)) throw new Exception("同步请求的发生目标节点[DestinationName]不能为空.");
             // Only a null ClientId takes the producer's name; an empty string is kept as given.
             if (req.ClientId == null) req.ClientId = this.ClientName;
-            foreach (MethodCall param in req.Transaction)
+            foreach (MethodCall call in req.Transaction)
             {
-                foreach (Param param2 in param.Params)
+                foreach (Param param in call.Params)
                 {
-                    if (!string.IsNullOrEmpty(param2.formatter))
+                    if (!string.IsNullOrEmpty(param.formatter))
                     {
-                        ISerializer serializer = ApplicationContext.GetContext().GetObject<ISerializer>(param2.formatter);
+                        ISerializer serializer = ApplicationContext.GetContext().GetObject<ISerializer>(param.formatter);
                         // The type is read before the value is replaced below; a null value with a
                         // formatter set throws here.
-                        param2.formatterType = param2.value.GetType().AssemblyQualifiedName;
-                        param2.value = serializer.Serialize(param2.value);
+                        param.formatterType = param.value.GetType().AssemblyQualifiedName;
+                        param.value = serializer.Serialize(param.value);
                     }
                 }
             }

@@ -40,17 +40,17 @@ namespace Framework.Messaging.NMS
             // Rejected before the request is touched, so a failed send leaves it unchanged.
             if (string.IsNullOrEmpty(req.DestinationId)) throw new Exception("请求的目标节点[DestinationId]不能为空.");
             if (req.ClientId == null) req.ClientId = this.ClientName;
-            foreach (MethodCall param in req.Transaction)
+            foreach (MethodCall call in req.Transaction)
             {
-                foreach (Param param2 in param.Params)
+                foreach (Param param in call.Params)
                 {
-                    if (!string.IsNullOrEmpty(param2.formatter))
+                    if (!string.IsNullOrEmpty(param.formatter))
                     {
-                        ISerializer serializer = ApplicationContext.GetContext().GetObject<ISerializer>(param2.formatter);
-                        param2.formatterType = param2.value.GetType().AssemblyQualifiedName;
+                        ISerializer serializer = ApplicationContext.GetContext().GetObject<ISerializer>(param.formatter);
+                        param.formatterType = param.value.GetType().AssemblyQualifiedName;
                         // The value is replaced in place, so passing the same request to Send
                         // again would serialize it a second time.
-                        param2.value = serializer.Serialize(param2.value);
+                        param.value = serializer.Serialize(param.value);
                     }
                 }
             }
