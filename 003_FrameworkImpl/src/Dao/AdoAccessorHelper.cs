@@ -60,13 +60,13 @@ namespace Framework.Impl.Dao
             if (ps.Count == 0) return;
             // The first parameter's name prefix decides how names map back; all parameters are
             // assumed to share it.
-            string t = ps[0].ParameterName.Substring(0, 1);
+            string prefix = ps[0].ParameterName.Substring(0, 1);
 
             IDictionary<string, object> parameters = new Dictionary<string, object>();
             int k;
             // ODBC parameters are positional, so values are paired with info.Parameters keys by
             // order, which must match the order in which they were added.
-            if (t == "?")
+            if (prefix == "?")
             {
                 k = 0;
                 foreach (string key in info.Parameters.Keys)
@@ -76,7 +76,7 @@ namespace Framework.Impl.Dao
                     k++;
                 }
             }
-            else if (t == ":" || t == "@")
+            else if (prefix == ":" || prefix == "@")
             {
                 k = 0; 
                 for (; k < ps.Count; k++)
@@ -122,12 +122,12 @@ namespace Framework.Impl.Dao
             if (remainder > 0 && remainder < pageSize)
                 pageSize = remainder;
 
-            string c = adoTemplate.DbProvider.DbMetadata.ParameterNamePrefix;
-            if (c == "?")
+            string paraNamePrefix = adoTemplate.DbProvider.DbMetadata.ParameterNamePrefix;
+            if (paraNamePrefix == "?")
             {
                 //ODBC不在SQL中分页，分页由客户端处理
             }
-            else if (c == ":") //oracle分页
+            else if (paraNamePrefix == ":") //oracle分页
             {
                 // rownum must be assigned on the ordered inner result before filtering, e.g. start
                 // 20 and size 10 give rownum <= 30 and rn > 20.
@@ -251,15 +251,15 @@ namespace Framework.Impl.Dao
                 else if (pn == "RETURN_CURSOR")
                 {
                     //数据库不支持游标类型时去掉该参数
-                    object o = GetRefCursor(p);
+                    object refCursor = GetRefCursor(p);
                     // The provider has no cursor type, so the cursor parameter is left out.
-                    if (string.Empty.Equals(o))
+                    if (string.Empty.Equals(refCursor))
                     {
                         ps.DataParameterCollection.Remove(p);
                         continue;
                     }
 
-                    GetOracleDbTypeInfo(p).SetValue(p, o, null);
+                    GetOracleDbTypeInfo(p).SetValue(p, refCursor, null);
                     p.Direction = ParameterDirection.Output;
                 }
                 else
