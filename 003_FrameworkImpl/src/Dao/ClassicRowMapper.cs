@@ -80,12 +80,12 @@ namespace Framework.Impl.Dao
                     skipped++;//the current row
                 }
                 // once the rows of interest have been taken, move past the result set to stop reading
-                var i = mapper.Build(reader);
+                var item = mapper.Build(reader);
                 // With Start 10 and Limit 5, skipped ends at 11, so this fires at rowNum 4,
                 // once five rows have been built.
                 if (rowNum + skipped >= Start + Limit)
                     reader.NextResult();
-                return i;
+                return item;
             }
             return mapper.Build(reader);
 
