@@ -325,8 +325,7 @@ namespace Framework.Impl.Quartz
                 // next time.
                 if (EndTimeUtc != null && EndTimeUtc.Value < tempUtc)
                 {
-                    DateTime? nullTime; nullTime = null;
-                    SetNextFireTime(nullTime);
+                    SetNextFireTime(null);
                 }
                 else
                 {
@@ -357,8 +356,7 @@ namespace Framework.Impl.Quartz
 
                 if (EndTimeUtc != null && EndTimeUtc.Value < tempUtc)
                 {
-                    DateTime? nullTime; nullTime = null;
-                    SetNextFireTime(nullTime);
+                    SetNextFireTime(null);
                 }
                 else
                 {
