@@ -21,13 +21,13 @@ namespace Framework.Impl.Service
 
         private IDictionary m_inspectId;//键是Id,值是TYPENAME
         private string m_alias;
-        private string s;
+        private string m_inspectIds;
 
         //键是Id,值是TYPENAME
         public string InspectIds
         {
-            get { return s; }
-            set { s = value; }
+            get { return m_inspectIds; }
+            set { m_inspectIds = value; }
         }
 
         public IDictionary InspectId
