@@ -273,13 +273,13 @@ namespace Framework.Impl.Service
 					{
 						job.CronExpression = trigger.Description;
 
-						DateTime? startTime = trigger.GetPreviousFireTimeUtc();
-						if (startTime.HasValue)
-							job.StartTime = startTime.Value.ToLocalTime();
+						DateTime? fireTime = trigger.GetPreviousFireTimeUtc();
+						if (fireTime.HasValue)
+							job.StartTime = fireTime.Value.ToLocalTime();
 
-						startTime = trigger.GetNextFireTimeUtc();
-						if (startTime.HasValue)
-							job.EndTime = startTime.Value.ToLocalTime();
+						fireTime = trigger.GetNextFireTimeUtc();
+						if (fireTime.HasValue)
+							job.EndTime = fireTime.Value.ToLocalTime();
 					}
 
 					al.Add(job);
@@ -685,7 +685,7 @@ namespace Framework.Impl.Service
 
 		private void Log(string info)
 		{
-			string temp = string.Empty;
+			string prefix = string.Empty;
 			for (int i = 11; i < 20; i++)
 			{
 				MethodBase method = new StackFrame(i, false).GetMethod();
@@ -696,13 +696,13 @@ namespace Framework.Impl.Service
 				{
                     if (method.Name.IndexOf("MessageOnLineService") > 0) return;
 
-					temp = string.Format("{0}{1} {2}{0}\t",
+					prefix = string.Format("{0}{1} {2}{0}\t",
 						Environment.NewLine, method.Name.Substring(TAG.Length), i);
 					break;
 				}
 			}
 
-			CommonService.LOG.Debug(temp + info);
+			CommonService.LOG.Debug(prefix + info);
 		}
 
 	}
