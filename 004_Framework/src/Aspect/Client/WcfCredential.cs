@@ -108,10 +108,10 @@ namespace Aspect.Client
         /// </summary>
         public ICache Cache
         {
-            get { return cp; }
-            set { cp = value; }
+            get { return cache; }
+            set { cache = value; }
         }
 
-        ICache cp;
+        ICache cache;
     }
 }
