@@ -76,8 +76,7 @@ namespace Framework.Integration.WCF {
                         // wins.
                         foreach (OperationDescription operation in endpoint.Contract.Operations) {
                             DataContractSerializerOperationBehavior dataContractBehavior =
-                                        operation.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                                            as DataContractSerializerOperationBehavior;
+                                        operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
                             if (dataContractBehavior != null) dataContractBehavior.DataContractSurrogate = (IDataContractSurrogate) behavior;
                         }
