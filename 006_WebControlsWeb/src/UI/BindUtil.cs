@@ -43,7 +43,7 @@ namespace WebControls.Web.UI
 
         public static object GetControlValue(Type dataType, WebControl UIControl)
         {
-            object obj = (object)null;
+            object obj = null;
             if(UIControl.Enabled){
               if(UIControl is TextBox)
                   obj = ((TextBox)UIControl).Text.Trim();
@@ -75,7 +75,7 @@ namespace WebControls.Web.UI
                 }
                 else if (type.IsPrimitive) { // Boolean, Byte, SByte, Int16, UInt16, Int32, UInt32, Int64, UInt64, IntPtr, UIntPtr, Char, Double, and Single.
                     if (type == typeof(int)) {
-                        return (int)0;
+                        return 0;
                     }
                     if (type == typeof(double)) {
                         return (double)0;
@@ -108,7 +108,7 @@ namespace WebControls.Web.UI
                         return false;
                     }
                     if (type == typeof(char)) {
-                        return (char)'\0';
+                        return '\0';
                     }
                 }
                 else { //DateTime, Decimal, Guid, TimeSpan
