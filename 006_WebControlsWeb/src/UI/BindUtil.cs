@@ -131,40 +131,40 @@ namespace WebControls.Web.UI
 
         public static void SetControlValue(object data, Type dataType, WebControl UIControl)
         {
-            string strTest = null;
+            string strValue = null;
             if (data != null && data.Equals(GetNullInternal(dataType))) {
                 data = null;
             }
             string formatter = UIControl.Attributes["Format"];
             if (formatter != null)
-                strTest = string.Format(formatter, data);
+                strValue = string.Format(formatter, data);
             else {
                 if (data != null) {
                     Type dataDepict = data.GetType();
                     if (dataDepict.IsEnum)
-                        strTest = ((Enum)data).ToString("D");
+                        strValue = ((Enum)data).ToString("D");
                     else
-                        strTest = Convert.ToString(data);
+                        strValue = Convert.ToString(data);
                 }
             }
             string strCompName = UIControl.GetType().Name;
             if (strCompName != null) {
                 if (strCompName == "TextBox")
-                    ((TextBox)UIControl).Text = strTest;
+                    ((TextBox)UIControl).Text = strValue;
                 else if (strCompName == "DropDownList") {
                     try {
-                        ((DropDownList)UIControl).SelectedValue = strTest;
+                        ((DropDownList)UIControl).SelectedValue = strValue;
                     } catch { }
                 } else if (strCompName == "CheckBox") {
-                    if (string.IsNullOrEmpty(strTest))
+                    if (string.IsNullOrEmpty(strValue))
                         ((CheckBox)UIControl).Checked = false;
-                    else if (strTest.Length == 1)
-                        ((CheckBox)UIControl).Checked = !strTest.Equals("0");
+                    else if (strValue.Length == 1)
+                        ((CheckBox)UIControl).Checked = !strValue.Equals("0");
                     else
-                        ((CheckBox)UIControl).Checked = bool.Parse(strTest);
+                        ((CheckBox)UIControl).Checked = bool.Parse(strValue);
 
                 } else if (strCompName == "Label")
-                    ((Label)UIControl).Text = strTest;
+                    ((Label)UIControl).Text = strValue;
             }
 
         }
