@@ -140,8 +140,7 @@ namespace WebControls.Web.UI
                 strValue = string.Format(formatter, data);
             else {
                 if (data != null) {
-                    Type dataDepict = data.GetType();
-                    if (dataDepict.IsEnum)
+                    if (data.GetType().IsEnum)
                         strValue = ((Enum)data).ToString("D");
                     else
                         strValue = Convert.ToString(data);
