@@ -335,8 +335,7 @@ namespace WebHelper.Web.UI
                 }
                 else
                 {
-                    object obj2 = toObj;
-                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(obj2);
+                    PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(toObj);
                     foreach (ControlValueObject cvo in cvos.Values)
                     {
                         if ((dataTag > 0 && (cvo.DataTag & dataTag) < 1) || (cvo.ExtenTag & 4) > 0) continue;
@@ -349,7 +348,7 @@ namespace WebHelper.Web.UI
                             if (obj != null && !obj.GetType().Equals(pd.PropertyType))
                                 obj = BindUtil.ChangeType(obj, pd.PropertyType);
                             if (obj != null && obj != DBNull.Value)
-                                pd.SetValue(obj2, obj);
+                                pd.SetValue(toObj, obj);
                             else
                             {
                                 // A missing or DBNull value still overwrites the property. Value
@@ -357,7 +356,7 @@ namespace WebHelper.Web.UI
                                 // types get an empty string.
                                 if (pd.PropertyType.IsValueType) obj = BindUtil.GetNullInternal(pd.PropertyType);
                                 else obj = string.Empty;
-                                pd.SetValue(obj2, obj);
+                                pd.SetValue(toObj, obj);
                             }
                         }
                     }
@@ -394,13 +393,12 @@ namespace WebHelper.Web.UI
             // Properties of New that are null are filled from Old. Value-type properties are never
             // null, so they keep New's values.
             if (Old == null) return (T)New;
-            object obj = New;
-            PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(obj);
+            PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(New);
             foreach (PropertyDescriptor pd in pdc)
             {
-                if (pd.GetValue(obj) == null)
+                if (pd.GetValue(New) == null)
                 {
-                    pd.SetValue(obj, pd.GetValue(Old));
+                    pd.SetValue(New, pd.GetValue(Old));
                 }
             }
             return (T)New;
