@@ -100,7 +100,11 @@ namespace Framework.Impl.Dao
 
         #region 分页的所有逻辑
 
-        public static void BuildPagingSQL(AdoAccessor adoTemplate, QueryInfo info)
+        /// <summary>
+        /// Pages info.QueryObject and returns the ordering the caller still appends: the paging
+        /// wrappers hold it, while ODBC pages on the client and keeps it after the SQL.
+        /// </summary>
+        public static string BuildPagingSQL(AdoAccessor adoTemplate, QueryInfo info)
         {
             int recordCount = info.TotalCount;
             int startRecord = info.StartRecord;
@@ -126,6 +130,7 @@ namespace Framework.Impl.Dao
             if (paraNamePrefix == "?")
             {
                 //ODBC不在SQL中分页，分页由客户端处理
+                return info.ToOrderBy();
             }
             else if (paraNamePrefix == ":") //oracle分页
             {
@@ -179,6 +184,7 @@ namespace Framework.Impl.Dao
                   orderby
                   );
             }
+            return string.Empty;
         }
 
         #endregion

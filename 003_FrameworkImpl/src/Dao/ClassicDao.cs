@@ -344,7 +344,6 @@ namespace Framework.Impl.Dao
             IDbParameters ps = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
             
             ClassicRowMapper rowMapper = new ClassicRowMapper(type);
-            // Paged SQL holds the ordering inside its wrapper; ODBC pages on the client and keeps it.
             string orderBy = info.ToOrderBy();
 
             bool hasTotalCountAndOutputPara = false;
@@ -363,7 +362,7 @@ namespace Framework.Impl.Dao
                     info.TotalCount = Convert.ToInt32(AdoTemplate.ExecuteScalar(CommandType.Text, countsql, ps));
 
                     //当parameterNamePrefix为配置的数据库分页SQL时,不用动态限制取出的数据量,只有?为分页时使用MapRow取一页数据
-                    AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
+                    orderBy = AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
 
                     // ODBC gets no SQL paging, so the row mapper skips and limits rows on the
                     // client.
@@ -372,8 +371,6 @@ namespace Framework.Impl.Dao
                         rowMapper.Start = info.StartRecord;
                         rowMapper.Limit = info.PageSize;
                     }
-                    else
-                        orderBy = string.Empty;
                     #endregion
                 }
             }
@@ -426,9 +423,7 @@ namespace Framework.Impl.Dao
                     info.TotalCount =
                         Convert.ToInt32(adoTemplate.ExecuteScalar(CommandType.Text, countsql, ps));
 
-                    AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
-                    if (AdoTemplate.DbProvider.DbMetadata.ParameterNamePrefix != "?")
-                        orderBy = string.Empty;
+                    orderBy = AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
                 }
             }
 

@@ -238,7 +238,6 @@ namespace Framework.Impl.Dao
 		{
 			IDbParameters Parameters = AdoAccessorHelper.PrepareCommand(AdoTemplate, info);
             GenericRowMapper<T> mapper = new GenericRowMapper<T>();
-            // Paged SQL holds the ordering inside its wrapper; ODBC pages on the client and keeps it.
             string orderBy = info.ToOrderBy();
 
 			//上古的BUG
@@ -262,7 +261,7 @@ namespace Framework.Impl.Dao
 					info.TotalCount = Convert.ToInt32(adoTemplate.ExecuteScalar(CommandType.Text, countStr, Parameters));
 
 					// add SQL syntax for pagenation
-					AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
+					orderBy = AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
 
 					if (AdoTemplate.DbProvider.DbMetadata.ParameterNamePrefix == "?")
 					{
@@ -270,8 +269,6 @@ namespace Framework.Impl.Dao
 						mapper.Start = info.StartRecord;
 						mapper.Limit = info.PageSize;
 					}
-					else
-						orderBy = string.Empty;
 				}
 			}
 			//if has paging, order should changed
@@ -323,9 +320,7 @@ namespace Framework.Impl.Dao
 					info.TotalCount = Convert.ToInt32(
                           AdoTemplate.ExecuteScalar(CommandType.Text, countStr, Parameters));
 					// add SQL syntax for pagenation
-					AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
-					if (AdoTemplate.DbProvider.DbMetadata.ParameterNamePrefix != "?")
-						orderBy = string.Empty;
+					orderBy = AdoAccessorHelper.BuildPagingSQL(AdoTemplate, info);
 				}
 			}
             first = AdoTemplate.ClassicAdoTemplate.DataSetFillWithParameters(ds, info.NamedQuery == null ?
